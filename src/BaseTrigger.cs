@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BaseTrigger : MonoBehaviour
+{
+    public TriggerType triggerType;
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Only two car roles exist; code branching on this covers both.
+/// </summary>
+public enum CarType
+{
+	PLAYER = 0,
+	OPPONENT = 1
+}

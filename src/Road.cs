@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class Road : MonoBehaviour {
+
+	void Start () {
+		
+	}
+	
+	
+	void Update () {
+		
+	}
+}

@@ -1,0 +1,7 @@
+public class SyncData {
+	
+	public SyncedData settings;
+	public int userID;
+	public string pass;
+	
+}

@@ -1,0 +1,71 @@
+using UnityEngine;
+using System.IO;
+
+public class TireStudio : MonoBehaviour {
+	
+	
+	public string[] cars;
+	public int current;
+	
+	GameObject carGO;
+	
+	bool takeScreen;
+	
+	// Use this for initialization
+	void Start () {
+	
+		show();
+		
+	}
+	
+	void show(){
+		
+		if(carGO!=null) Destroy(carGO);
+		
+		carGO = Instantiate(Resources.Load<GameObject>("Tires/"+cars[current]+"/model")) as GameObject;
+		
+		carGO.transform.parent = GameObject.Find("carPos").transform;
+		carGO.transform.localPosition = Vector3.zero;
+		carGO.transform.localEulerAngles = Vector3.zero;
+	}
+	
+	// Update is called once per frame
+	void Update () { 
+		
+		if(Input.GetKeyUp(KeyCode.Space)){
+			
+			takeScreenShot();
+		}
+		
+		if(Input.GetKeyUp(KeyCode.RightArrow)){
+			current++;
+			if(current>=cars.Length) current = 0;
+			show();
+		}
+	}
+	
+	void takeScreenShot(){
+		
+		RenderTexture tempRT = new RenderTexture(Screen.width*2, Screen.height*2, 32, RenderTextureFormat.ARGB32);
+		tempRT.antiAliasing = 8;
+		Camera.main.targetTexture = tempRT;
+		RenderTexture.active = tempRT;
+		Camera.main.Render();
+		
+		Texture2D screenShot = new Texture2D(Screen.width*2, Screen.height*2, TextureFormat.ARGB32, false);
+
+		screenShot.ReadPixels(new Rect(0, 0, Screen.width*2, Screen.height*2), 0, 0, false);
+
+		RenderTexture.active = null;
+		Camera.main.targetTexture = null;
+		byte[] bytes = screenShot.EncodeToPNG();
+		File.WriteAllBytes("Assets/Resources/Tires/" +cars[current]+"/icon.png", bytes);
+	}
+	
+	void OnPostRender(){
+		if(takeScreen){
+			takeScreen = false;
+			takeScreenShot();
+		}
+	}
+}
