@@ -1,4 +1,3 @@
-using ArabicSupport;
 using GarnodorTools;
 using I2.Loc;
 using UnityEngine;

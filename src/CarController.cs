@@ -1138,7 +1138,7 @@ public class CarController : MonoBehaviour
 		// Pitch rises linearly with RPM. 0 RPM gives 0.8, and maxRPM of 3000 gives 1.8.
 		soundController.setCarEngineSoundPitch(currentRPM / maxRPM + 0.8f);
 
-		if (ApplicationController.gameType == GameType.SINGLE && ApplicationController.laneType == LaneType.TWOLANES)
+		if (ApplicationController.gameType == GameType.ENDLESS && ApplicationController.laneType == LaneType.TWOLANES)
 		{
 			if (carTransform.position.x < -0.5f)
 			{

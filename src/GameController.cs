@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 public class GameController : MonoBehaviour
 {
@@ -415,7 +416,7 @@ public class GameController : MonoBehaviour
 
 				// The tilt-control tutorial pauses the game. Traffic and the countdown start from
 				// tutorialEnded instead.
-				if (ApplicationController.gameType != GameType.MULTIPLAYER && InputController.instance.controlMode == InputController.ControlMode.TILT
+				if (ApplicationController.gameType != GameType.MULTIPLAYER && InputController.instance.controlMode == ControlMode.GYRO
                     && DataController.instance.shouldDisplayTutorialForControls
                     )
                 {
@@ -1276,7 +1277,7 @@ public class GameController : MonoBehaviour
             // rooms list.
             if (gameStatus != GameStatus.GAMEOVER)
             {
-                MultiplayerConnection.Instance.SaveGame();
+                MultiplayerConnection.Instance.SaveGame(multiplayerDataCar.SelectMany(f => BitConverter.GetBytes(f)).ToArray(), multiplayerDataEvents.SelectMany(e => e.Serialize()).ToArray(), false, false);
             }
 
             ApplicationController.shouldForwardToRooms = true;

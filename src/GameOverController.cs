@@ -84,7 +84,7 @@ public class GameOverController : MonoBehaviour{
 
 		bool isNewHighScore = false;
 
-		if(ApplicationController.gameType == GameType.SINGLE_PLAYER){
+		if(ApplicationController.gameType == GameType.ENDLESS){
 			if(ApplicationController.laneType == LaneType.TWOLANES){
 				if(GarnodorTools.PGS.IsSignedIn){
 					// Two-lane single player goes to one leaderboard and uses the one-way high

@@ -338,7 +338,7 @@ public class InGameController : MonoBehaviour
         }
         else
         {
-            if (CameraController.instance.currentCameraSettings.mode == CameraMode.EXTERNAL)
+            if (CameraController.instance.currentCameraSettings.mode == CameraMode.TOP)
             {
                 Vector3 viewportPosition = Camera.main.WorldToViewportPoint(carController.transform.position);
                 return new Vector2((viewportPosition.x + 0.1f * direction) * nearPassContainer.rect.width, 220f);
@@ -670,6 +670,15 @@ public class InGameController : MonoBehaviour
             scoreUI.MultiplierFG.fillAmount = GameController.getSelfScoreMultiplierTimeLeftPercent();
             scoreUI.MultiplierText.text = "x" + GameController.selfScoreMultiplier;
         }
+    }
+
+    /// <summary>
+    /// A faded notification hands itself back here: what Prepare turned on is turned off.
+    /// </summary>
+    public void disableNotification(NotificationWidget notification)
+    {
+        notification.notificationLabel.enabled = false;
+        notification.notificationBG.enabled = false;
     }
 
     public delegate void screenTimerBeganHandler();

@@ -348,7 +348,7 @@ public class InputController : MonoBehaviour {
     }
 
     void tutorialVisibilityChanged(TutorialStep step) {
-        if (step == TutorialStep.STEERING) {
+        if (step == TutorialStep.CONTROLS) {
             pauseButtonGO.SetActive(true);
         }
         else if (step == TutorialStep.SLOWMOTION) {
@@ -399,7 +399,7 @@ public class InputController : MonoBehaviour {
                 }
                 break;
 
-            case ControlMode.TILT:
+            case ControlMode.GYRO:
 
                 // Tilt x is scaled by half the sensitivity. At sensitivity 1, a tilt of 0.5 gives
                 // a target of 0.25.

@@ -331,7 +331,7 @@ public class MenuController : MonoBehaviour {
 
   void checkNewVersion ()
   {
-    ApplicationSyncData syncedData = ApplicationController.instance.syncedData;
+    SyncedData syncedData = ApplicationController.instance.syncedData;
     // Shown directly, outside the startup queue, and throttled through lastVersionRemindTime.
     if ( syncedData.newVersion && DataController.instance.lastVersionRemindTime < Utilities.currentTimestamp - 3600 ) {
       DataController.instance.lastVersionRemindTime = Utilities.currentTimestamp;
@@ -602,7 +602,7 @@ public class MenuController : MonoBehaviour {
       displayMultiplayerOffer();
     }
 
-    ApplicationController.gameType = isMultiPlayer ? GameType.MULTIPLAYERCHALLONGER : GameType.SINGLEPLAYER;
+    ApplicationController.gameType = isMultiPlayer ? GameType.MULTIPLAYER : GameType.ENDLESS;
 
     MenuSoundController.instance.playFromPool(AudioType.UI_CLICK);
 

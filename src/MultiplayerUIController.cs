@@ -171,7 +171,7 @@ public class MultiplayerUIController : MonoBehaviour
         }
 
         // coin counting
-        MenuSoundController.instance.playFromPool(didWin ? AudioType.MULTI_WIN : AudioType.MULTI_LOSE);
+        MenuSoundController.instance.playFromPool(didWin ? AudioType.AUDIENCE_WIN : AudioType.AUDIENCE_LOSE);
         yield return new WaitForSeconds(1.0f);
 
         //particle blast

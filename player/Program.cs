@@ -1,0 +1,100 @@
+// The start: does the engine's part. Registers the scenes and prefabs, hands web requests to the game server
+// stand-in, loads "loader", then reads commands, one a line, from standard input (see README.md).
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program {
+	public static int Main() {
+		Scenes.Register();
+		Player.LoadLevel("loader");
+		string line;
+		while (!Player.quitRequested && (line = Console.ReadLine()) != null) {
+			try { Run(line.Trim()); }
+			catch (Exception e) { Console.WriteLine("error: " + (e is TargetInvocationException t ? t.InnerException : e).Message); }
+		}
+		PlayerPrefs.Save();
+		return 0;
+	}
+
+	/// <summary>Runs one command: wait, print, axis, key, mouse, or Type.method [args].</summary>
+	public static void Run(string line) {
+		string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0 || words[0].StartsWith("#")) return;
+		switch (words[0]) {
+			case "wait": Player.Run(Number(words[1])); return;
+			case "print": Console.WriteLine(Format(Resolve(words[1]))); return;
+			case "axis": Input.SetAxis(words[1], Number(words[2])); return;
+			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2] == "down"); return;
+			case "mouse":
+				Input.SetMouse(new Vector3(Number(words[1]), Number(words[2]), 0f), words.Length > 3 ? words[3] == "down" : (bool?)null);
+				return;
+		}
+		int dot = words[0].LastIndexOf('.');
+		Type type = FindType(words[0].Substring(0, dot));
+		string name = words[0].Substring(dot + 1);
+		string[] args = words.Skip(1).ToArray();
+		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
+			.FirstOrDefault(m => m.Name == name && m.GetParameters().Length >= args.Length && m.GetParameters().Skip(args.Length).All(p => p.IsOptional))
+			?? throw new ArgumentException("no method " + words[0] + " taking " + args.Length + " arguments");
+		ParameterInfo[] ps = method.GetParameters();
+		object[] values = ps.Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+		object result = method.Invoke(method.IsStatic ? null : Instance(type), values);
+		if (result is IEnumerator routine) ((MonoBehaviour)Instance(type)).StartCoroutine(routine);
+	}
+
+	static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	public static Type FindType(string name) {
+		return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+			?? throw new ArgumentException("no type " + name);
+	}
+
+	/// <summary>The scene's instance of a type, inactive ones too.</summary>
+	public static object Instance(Type type) {
+		return Player.FindAll(type).FirstOrDefault() ?? throw new ArgumentException("no " + type.Name + " in the scene");
+	}
+
+	static object Parse(string s, Type t) {
+		if (t == typeof(string)) return s;
+		if (t == typeof(GameObject)) return Player.FindAll(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == s);
+		if (t.IsEnum) return Enum.Parse(t, s, true);
+		return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>Type.member[.member...]: a static member, else a member of the scene's instance.</summary>
+	public static object Resolve(string path) {
+		string[] parts = path.Split('.');
+		Type type = null;
+		int i = parts.Length - 1;
+		for (; i > 0; i--) {
+			type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(string.Join(".", parts.Take(i)))).FirstOrDefault(t => t != null);
+			if (type != null) break;
+		}
+		if (type == null) throw new ArgumentException("no type in " + path);
+		object value = null;
+		const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic;
+		bool first = true;
+		for (; i < parts.Length; i++, first = false) {
+			Type t = first ? type : value?.GetType() ?? throw new NullReferenceException(string.Join(".", parts.Take(i)) + " is null");
+			object target = first ? null : value;
+			MemberInfo m = t.GetMember(parts[i], any | BindingFlags.Static | BindingFlags.Instance | BindingFlags.FlattenHierarchy).FirstOrDefault();
+			if (m == null) throw new ArgumentException("no member " + parts[i] + " of " + t.Name);
+			bool isStatic = m is FieldInfo f0 ? f0.IsStatic : ((PropertyInfo)m).GetGetMethod(true).IsStatic;
+			if (first && !isStatic) target = Instance(type);
+			value = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+		}
+		return value;
+	}
+
+	static string Format(object v) {
+		if (v == null) return "null";
+		if (v is string s) return s;
+		if (v is float x) return x.ToString(CultureInfo.InvariantCulture);
+		if (v is IEnumerable e) return "[" + string.Join(", ", e.Cast<object>().Select(Format)) + "]";
+		return Convert.ToString(v, CultureInfo.InvariantCulture);
+	}
+}
