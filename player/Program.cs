@@ -48,9 +48,9 @@ public static class Program {
 
 	static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+	/// <summary>A type of the game's own code: taps reach its handlers, never a stand-in's.</summary>
 	public static Type FindType(string name) {
-		return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-			?? throw new ArgumentException("no type " + name);
+		return typeof(ApplicationController).Assembly.GetType(name) ?? throw new ArgumentException("no game type " + name);
 	}
 
 	/// <summary>The scene's instance of a type, inactive ones too.</summary>

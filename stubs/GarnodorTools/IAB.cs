@@ -3,8 +3,6 @@
 // answers unpaid. Only a test's own call to succeedNextPurchase() makes the next purchase succeed.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -19,17 +17,9 @@ namespace GarnodorTools
 		static bool nextPurchaseSucceeds;
 		static int orderCount;
 
-		/// <summary>
-		/// For tests only: the next purchaseProduct call is paid. A call made through reflection
-		/// (as the start program's commands are) is refused, so only a test's own code reaches it.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
+		/// <summary>For tests only: the next purchaseProduct call is paid (the start's commands reach only the game's
+		/// own types, so only a test's own call gets here).</summary>
 		public static void succeedNextPurchase() {
-			var caller = new StackFrame(1).GetMethod();
-			if (caller == null || caller.Module.Assembly == typeof(object).Assembly) {
-				Debug.Log("IAB: succeedNextPurchase refused, not called by a test");
-				return;
-			}
 			nextPurchaseSucceeds = true;
 		}
 
