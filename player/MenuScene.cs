@@ -1,18 +1,71 @@
-// The main menu's own screens (start-up, top bar, settings, daily bonus, invite, exit, popups).
-using System;
+// The main menu's own screens (start-up, top bar, settings, daily bonus, invite, exit, popups) and the garage's
+// billboard. Windows start closed; the settings widgets raise SettingsController's handlers as the inspector wired.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 public static partial class Scenes {
 	static void RegisterMenuPrefabs() {
 		Player.RegisterPrefab("General/MenuSoundController", () => Make("MenuSoundController", null, typeof(MenuSoundController)));
 	}
 
+	static T MenuScreen<T>(Transform canvas) where T : Component { return Make(typeof(T).Name, canvas, typeof(T)).GetComponent<T>(); }
+
 	static void MenuCore(Transform canvas) {
 		GameObject app = Make("ApplicationController", null, typeof(ApplicationController), typeof(DataController));
 		app.GetComponent<ApplicationController>().menuSoundControllerPrefab = Resources.Load<GameObject>("General/MenuSoundController");
-		foreach (Type t in new[] { typeof(MenuController), typeof(SharedMenusController), typeof(PopupController), typeof(LoadingController),
-			typeof(SettingsController), typeof(DailyBonusController), typeof(InviteController), typeof(ExitController),
-			typeof(FreeCarPopupController), typeof(HighlightController) })
-			Make(t.Name, canvas, t);
+		MenuScreen<MenuController>(canvas);
+		MenuScreen<SharedMenusController>(canvas);
+
+		PopupController popup = MenuScreen<PopupController>(canvas);
+		popup.container = Hidden("container", popup.transform).transform;
+		popup.usableButtons = Enumerable.Range(1, 3).Select(i => {
+			GameObject b = Hidden("button" + i, popup.container);
+			b.AddComponent<Image>();
+			b.AddComponent<Button>();
+			return new PopupButton { gameObject = b, buttonSprite = b.GetComponent<Image>(), buttonLabel = Make("label", b.transform, typeof(Text)).GetComponent<Text>() };
+		}).ToList();
+
+		MenuScreen<LoadingController>(canvas).container = Hidden("container", canvas.Find("LoadingController"));
+		MenuScreen<DailyBonusController>(canvas).container = Hidden("container", canvas.Find("DailyBonusController"));
+		MenuScreen<ExitController>(canvas).container = Hidden("container", canvas.Find("ExitController"));
+		MenuScreen<FreeCarPopupController>(canvas).container = Hidden("container", canvas.Find("FreeCarPopupController"));
+		MenuScreen<HighlightController>(canvas).container = Hidden("container", canvas.Find("HighlightController"));
+		InviteController invite = MenuScreen<InviteController>(canvas);
+		invite.container = Hidden("container", invite.transform);
+		invite.keyOn = Enumerable.Range(1, 3).Select(i => Make("key" + i, invite.container.transform, typeof(Image)).GetComponent<Image>()).ToArray();
+
+		SettingsController settings = MenuScreen<SettingsController>(canvas);
+		Transform panel = (settings.container = Hidden("container", settings.transform)).transform;
+		settings.sfxToggle = Toggle(panel, "sfxToggle", settings.sfxChanged);
+		settings.musicToggle = Toggle(panel, "musicToggle", settings.musicChanged);
+		settings.controlList = Select(panel, "controlList", settings.controlChanged, "gyro", "buttons", "wheel", "joystick");
+		settings.cameraList = Select(panel, "cameraList", settings.cameraChanged, "top", "hood", "back");
+		settings.accelerationList = Select(panel, "accelerationList", settings.accelerationChanged, "manuel", "auto");
+		settings.qualityList = Select(panel, "qualityList", settings.qualityChanged, "low", "medium", "high");
+		settings.languageList = Select(panel, "languageList", settings.languageChanged);
+		Slider sensitivity = settings.sensitivitySlider = Make("sensitivitySlider", panel, typeof(Slider)).GetComponent<Slider>();
+		sensitivity.minValue = 1f;
+		sensitivity.maxValue = 10f;
+		sensitivity.onValueChanged.AddListener(settings.sensitivityChanged);
+
+		BillboardController billboard = Make("Billboard", null, typeof(BillboardController), typeof(MeshRenderer)).GetComponent<BillboardController>();
+		billboard.meshRenderer = billboard.GetComponent<MeshRenderer>();
+		billboard.meshRenderer.materials = new[] { new Material(), new Material() };
+	}
+
+	static Checkbox Toggle(Transform panel, string name, UnityAction<bool> handler) {
+		Checkbox box = Make(name, panel, typeof(Checkbox)).GetComponent<Checkbox>();
+		box.onValueChanged.AddListener(handler);
+		return box;
+	}
+
+	static SelectBox Select(Transform panel, string name, UnityAction<string> handler, params string[] options) {
+		SelectBox box = Make(name, panel, typeof(SelectBox)).GetComponent<SelectBox>();
+		box.options = new List<string>(options);
+		box.onValueChanged.AddListener(handler);
+		return box;
 	}
 }

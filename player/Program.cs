@@ -29,12 +29,14 @@ public static class Program {
 			case "print": Console.WriteLine(Format(Resolve(words[1]))); return;
 			case "axis": Input.SetAxis(words[1], Number(words[2])); return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2] == "down"); return;
+			case "click": Click(line.Substring(6).Trim()); return;
 			case "mouse":
 				Input.SetMouse(new Vector3(Number(words[1]), Number(words[2]), 0f), words.Length > 3 ? words[3] == "down" : (bool?)null);
 				return;
 		}
 		int dot = words[0].LastIndexOf('.');
-		Type type = FindType(words[0].Substring(0, dot));
+		int index = Index(words[0].Substring(0, dot), out string typeName);
+		Type type = FindType(typeName);
 		string name = words[0].Substring(dot + 1);
 		string[] args = words.Skip(1).ToArray();
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
@@ -42,8 +44,29 @@ public static class Program {
 			?? throw new ArgumentException("no method " + words[0] + " taking " + args.Length + " arguments");
 		ParameterInfo[] ps = method.GetParameters();
 		object[] values = ps.Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray();
-		object result = method.Invoke(method.IsStatic ? null : Instance(type), values);
-		if (result is IEnumerator routine) ((MonoBehaviour)Instance(type)).StartCoroutine(routine);
+		object target = method.IsStatic ? null : Instance(type, index);
+		object result = method.Invoke(target, values);
+		if (result is IEnumerator routine) ((MonoBehaviour)Instance(type, index)).StartCoroutine(routine);
+	}
+
+	/// <summary>"Type#2" is the second instance of Type in the scene; "Type" the first.</summary>
+	static int Index(string word, out string name) {
+		int hash = word.IndexOf('#');
+		name = hash < 0 ? word : word.Substring(0, hash);
+		return hash < 0 ? 1 : int.Parse(word.Substring(hash + 1));
+	}
+
+	/// <summary>A tap on the active button that says the label (or is named so): its onClick runs.</summary>
+	static void Click(string label) {
+		foreach (UnityEngine.UI.Text text in Player.FindAll(typeof(UnityEngine.UI.Text)).Cast<UnityEngine.UI.Text>())
+			if (text.gameObject.activeInHierarchy && text.text == label)
+				for (Transform t = text.transform; t != null; t = t.parent) {
+					UnityEngine.UI.Button b = t.GetComponentInChildren<UnityEngine.UI.Button>();
+					if (b != null) { b.onClick.Invoke(); return; }
+				}
+		UnityEngine.UI.Button named = Player.FindAll(typeof(UnityEngine.UI.Button)).Cast<UnityEngine.UI.Button>()
+			.FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name == label) ?? throw new ArgumentException("no button " + label);
+		named.onClick.Invoke();
 	}
 
 	static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
@@ -53,9 +76,9 @@ public static class Program {
 		return typeof(ApplicationController).Assembly.GetType(name) ?? throw new ArgumentException("no game type " + name);
 	}
 
-	/// <summary>The scene's instance of a type, inactive ones too.</summary>
-	public static object Instance(Type type) {
-		return Player.FindAll(type).FirstOrDefault() ?? throw new ArgumentException("no " + type.Name + " in the scene");
+	/// <summary>The scene's instance of a type (the index-th, from 1), inactive ones too.</summary>
+	public static object Instance(Type type, int index = 1) {
+		return Player.FindAll(type).Skip(index - 1).FirstOrDefault() ?? throw new ArgumentException("no " + type.Name + " #" + index + " in the scene");
 	}
 
 	static object Parse(string s, Type t) {
@@ -69,9 +92,10 @@ public static class Program {
 	public static object Resolve(string path) {
 		string[] parts = path.Split('.');
 		Type type = null;
-		int i = parts.Length - 1;
+		int i = parts.Length - 1, index = 1;
 		for (; i > 0; i--) {
-			type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(string.Join(".", parts.Take(i)))).FirstOrDefault(t => t != null);
+			index = Index(string.Join(".", parts.Take(i)), out string typeName);
+			type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
 			if (type != null) break;
 		}
 		if (type == null) throw new ArgumentException("no type in " + path);
@@ -84,7 +108,7 @@ public static class Program {
 			MemberInfo m = t.GetMember(parts[i], any | BindingFlags.Static | BindingFlags.Instance | BindingFlags.FlattenHierarchy).FirstOrDefault();
 			if (m == null) throw new ArgumentException("no member " + parts[i] + " of " + t.Name);
 			bool isStatic = m is FieldInfo f0 ? f0.IsStatic : ((PropertyInfo)m).GetGetMethod(true).IsStatic;
-			if (first && !isStatic) target = Instance(type);
+			if (first && !isStatic) target = Instance(type, index);
 			value = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
 		}
 		return value;

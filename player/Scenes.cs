@@ -11,6 +11,7 @@ public static partial class Scenes {
 		Player.RegisterScene("mainmenu", MainMenu);
 		RegisterMenuPrefabs();
 		RegisterGamePrefabs();
+		RegisterMultiplayerPrefabs();
 	}
 
 	/// <summary>A new object under parent with the given components.</summary>

@@ -660,13 +660,13 @@ public class DataController : MonoBehaviour {
 	
 	public bool shouldDisplayTutorialForHighSpeed {
 		get {
-			if(_shouldDisplayTutorialForHighSpeed == null) _shouldDisplayTutorialForHighSpeed = ObscuredPrefs.GetBool("tutorialControls", true);
+			if(_shouldDisplayTutorialForHighSpeed == null) _shouldDisplayTutorialForHighSpeed = ObscuredPrefs.GetBool("tutorialHighSpeed", true);
 			return _shouldDisplayTutorialForHighSpeed == true;
 		}
 		set {
 			if(_shouldDisplayTutorialForHighSpeed != value) {
 				_shouldDisplayTutorialForHighSpeed = value;
-				ObscuredPrefs.SetBool("tutorialControls", value);
+				ObscuredPrefs.SetBool("tutorialHighSpeed", value);
 			}
 		}
 	}
@@ -1084,7 +1084,7 @@ public class DataController : MonoBehaviour {
 	
 	public CameraMode cameraMode {
 		get {
-			return CameraMode.HOOD;
+			return (CameraMode)ObscuredPrefs.GetInt("cameraMode", (int)CameraMode.HOOD);
 		}
 		set {
 			ObscuredPrefs.SetInt("cameraMode", (int)value);
@@ -1165,6 +1165,12 @@ public class DataController : MonoBehaviour {
 		string appOffers = offerAppCompleted;
 		int u_I = user_id;
 		string pass_ = pass;
+		// The cached values go with the prefs they came from.
+		_coins = _tickets = _lastInterstitialDisplayTime = (ObscuredInt) (-1);
+		_launchCount = _gamePlayCount = _qualityLevel = -1;
+		_sfxVolume = _sensitivity = _musicVolume = -1.0f;
+		_pushToken = null;
+		_shouldDisplayTutorialForControls = _shouldDisplayTutorialForHighSpeed = null;
 		// Everything written after this line restores the captured values through the normal
 		// setters.
 		ObscuredPrefs.DeleteAll();

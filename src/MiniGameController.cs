@@ -403,6 +403,7 @@ public class MiniGameController : MonoBehaviour
 
             //select new car
             DataController.instance.lastSelectedCarModel = unlockedCarModel.model;
+            DataController.instance.guaranteedCarWon = true;
         }
         else if (activePiece.data.type == MiniGamePieceType.TIRE)
         {

@@ -89,6 +89,7 @@ public class PromotionController : MonoBehaviour {
 
             updateValues();
 
+            container.SetActive(true);
             promotionAnimation.Play("promotionScaleUp");
             instance.enabled = true;
         } else {

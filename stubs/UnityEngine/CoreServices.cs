@@ -158,7 +158,7 @@ namespace UnityEngine {
 		public AssetBundle assetBundle { get { return error == null ? new AssetBundle { name = url } : null; } }
 		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+		public static WWW LoadFromCacheOrDownload(string url, int version) { WWW w = new WWW(url); if (w.error == null) Caching.Store(url, version); return w; }
 	}
 
 	public static class Debug {
