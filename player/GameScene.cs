@@ -37,7 +37,10 @@ public static partial class Scenes {
 			mapping.rootGO = Make(mapping.id, input.transform);
 			mapping.nitroFGGO = Make("nitroFG", mapping.rootGO.transform, typeof(Image));
 		}
-		Part<GameController>(null);
+		GameController game = Part<GameController>(null);
+		game.finishLinePrefab = Resources.Load<GameObject>("General/FinishLine");
+		game.waitingOpponentGO = Closed("waitingOpponentGO", canvas);
+		game.connectionLostLabel = Closed("connectionLostLabel", canvas);
 
 		CameraController camera = Part<CameraController>(null, false);
 		camera.cam = Make("Camera", camera.transform, typeof(Camera)).GetComponent<Camera>();

@@ -19,7 +19,6 @@ public static partial class Scenes {
 	}
 
 	static void Garage(Transform canvas) {
-		RegisterGaragePrefabs();
 		Transform showroom = Make("Garage", null).transform;
 		Transform target = Make("CameraTarget", showroom).transform;
 		Make("GarageCamera", showroom, typeof(Camera), typeof(GarageCameraController)).GetComponent<GarageCameraController>().target = target;

@@ -30,7 +30,14 @@ public static partial class Scenes {
 
 		MenuScreen<LoadingController>(canvas).container = Hidden("container", canvas.Find("LoadingController"));
 		MenuScreen<DailyBonusController>(canvas).container = Hidden("container", canvas.Find("DailyBonusController"));
-		MenuScreen<ExitController>(canvas).container = Hidden("container", canvas.Find("ExitController"));
+		ExitController exit = MenuScreen<ExitController>(canvas);
+		exit.container = Hidden("container", exit.transform);
+		exit.exitAppsContainer = Make("exitApps", exit.container.transform);
+		exit.exitAppsUI = Enumerable.Range(1, 3).Select(i => {
+			GameObject slot = Make("app" + i, exit.exitAppsContainer.transform, typeof(Button));
+			return new ExitAppUI { container = slot, button = slot.GetComponent<Button>(), name = Make("name", slot.transform, typeof(Text)).GetComponent<Text>(),
+				icon = Make("icon", slot.transform, typeof(RawImage)).GetComponent<RawImage>() };
+		}).ToArray();
 		MenuScreen<FreeCarPopupController>(canvas).container = Hidden("container", canvas.Find("FreeCarPopupController"));
 		MenuScreen<HighlightController>(canvas).container = Hidden("container", canvas.Find("HighlightController"));
 		InviteController invite = MenuScreen<InviteController>(canvas);

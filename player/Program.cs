@@ -30,6 +30,12 @@ public static class Program {
 			case "axis": Input.SetAxis(words[1], Number(words[2])); return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2] == "down"); return;
 			case "click": Click(line.Substring(6).Trim()); return;
+			case "touch":
+				Input.touches.Clear();
+				for (int i = 1; i + 3 < words.Length; i += 4)
+					Input.touches.Add(new Touch { fingerId = i / 4, position = new Vector2(Number(words[i]), Number(words[i + 1])),
+						deltaPosition = new Vector2(Number(words[i + 2]), Number(words[i + 3])), phase = TouchPhase.Moved });
+				return;
 			case "mouse":
 				Input.SetMouse(new Vector3(Number(words[1]), Number(words[2]), 0f), words.Length > 3 ? words[3] == "down" : (bool?)null);
 				return;
@@ -56,7 +62,7 @@ public static class Program {
 		return hash < 0 ? 1 : int.Parse(word.Substring(hash + 1));
 	}
 
-	/// <summary>A tap on the active button that says the label (or is named so): its onClick runs.</summary>
+	/// <summary>A tap on the active button that says the label (or is named so; NAME#N the N-th so named): its onClick runs.</summary>
 	static void Click(string label) {
 		foreach (UnityEngine.UI.Text text in Player.FindAll(typeof(UnityEngine.UI.Text)).Cast<UnityEngine.UI.Text>())
 			if (text.gameObject.activeInHierarchy && text.text == label)
@@ -64,8 +70,9 @@ public static class Program {
 					UnityEngine.UI.Button b = t.GetComponentInChildren<UnityEngine.UI.Button>();
 					if (b != null) { b.onClick.Invoke(); return; }
 				}
+		int index = Index(label, out string name);
 		UnityEngine.UI.Button named = Player.FindAll(typeof(UnityEngine.UI.Button)).Cast<UnityEngine.UI.Button>()
-			.FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name == label) ?? throw new ArgumentException("no button " + label);
+			.Where(b => b.gameObject.activeInHierarchy && b.name == name).Skip(index - 1).FirstOrDefault() ?? throw new ArgumentException("no button " + label);
 		named.onClick.Invoke();
 	}
 

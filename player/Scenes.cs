@@ -10,6 +10,7 @@ public static partial class Scenes {
 		Player.RegisterScene("loader", () => Make("Loader", null, typeof(LoaderController)));
 		Player.RegisterScene("mainmenu", MainMenu);
 		RegisterMenuPrefabs();
+		RegisterGaragePrefabs();
 		RegisterGamePrefabs();
 		RegisterMultiplayerPrefabs();
 	}

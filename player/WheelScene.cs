@@ -1,11 +1,14 @@
 // The bonus wheel of the main menu: MiniGameController, its panel (container) with the pin and the strip of prize
 // pieces on a Rigidbody2D, laid out from the prize table (MiniGameController.json): `count` pieces a prize, one
 // PieceWidth apart (totalLength = pieces x PieceWidth), the first three repeated after totalLength so that the
-// wrapped strip still has a piece under the pin. The pin and the pieces have BoxCollider2D (the pin a trigger),
-// so a piece passing the pin gets OnTriggerEnter2D. The wheel is scaled as its screen-space canvas was: one unit
-// is one screen pixel at the depth its swipe reads the mouse at (1.247 in front of the menu camera, 60 degrees).
+// wrapped strip still has a piece under the pin. The pin and the pieces have BoxCollider2D (the pin a trigger), so
+// a piece passing the pin gets OnTriggerEnter2D. A piece's reveal face ("button" to view a won car or tire,
+// "iconClose", "youwinLabel") is hidden until the reveal shows it; its buttons run the piece's handlers. The wheel
+// is scaled as its screen-space canvas was: one unit is one screen pixel at the depth its swipe reads the mouse at
+// (1.247 in front of the menu camera, 60 degrees).
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes {
 	const float PieceWidth = 250f;
@@ -32,10 +35,17 @@ public static partial class Scenes {
 			piece.transform.localPosition = new Vector3(i * PieceWidth, 0f, 0f);
 			piece.GetComponent<BoxCollider2D>().size = new Vector2(PieceWidth, 200f);
 			MiniGamePieceData d = strip[i % strip.Count];
-			piece.GetComponent<MiniGamePiece>().data = new MiniGamePieceData { type = d.type, amount = d.amount };
+			MiniGamePiece p = piece.GetComponent<MiniGamePiece>();
+			p.data = new MiniGamePieceData { type = d.type, amount = d.amount };
+			p.youwinLabel = Hidden("youwinLabel", piece.transform).AddComponent<Text>();
+			p.button = Hidden("button", piece.transform).AddComponent<Image>();
+			p.button.gameObject.AddComponent<Button>().onClick.AddListener(p.buttonViewITEMClicked);
+			p.iconClose = Hidden("iconClose", piece.transform).AddComponent<Image>();
+			p.iconClose.gameObject.AddComponent<Button>().onClick.AddListener(p.closeClicked);
 		}
 	}
 
+	/// <summary>A new object, inactive until the game shows it.</summary>
 	static GameObject Hidden(string name, Transform parent) {
 		GameObject go = Make(name, parent);
 		go.SetActive(false);

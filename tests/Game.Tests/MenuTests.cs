@@ -24,10 +24,7 @@ public class MenuTests {
 	/// <summary>The app closed and started again on the same saved data and server.</summary>
 	static DataController Relaunch() {
 		PlayerPrefs.Save();
-		Player.Reset();
-		ApplicationController.didInitExecute = false;
-		Scenes.Register();
-		Player.LoadLevel("loader");
+		GameRun.Relaunch();
 		Player.Run(2f);
 		return DataController.instance;
 	}
@@ -241,10 +238,8 @@ public class MenuTests {
 		Assert.Equal(6f, settings.sensitivitySlider.value);
 
 		var events = new List<string>();
-		DataController.cameraChangedDelegate camera = () => events.Add("camera");
-		DataController.sensitivityChangedDelegate sensitivity = v => events.Add("sensitivity " + v);
-		DataController.cameraChanged += camera;
-		DataController.sensitivityChanged += sensitivity;
+		DataController.cameraChanged += () => events.Add("camera");
+		DataController.sensitivityChanged += v => events.Add("sensitivity " + v);
 		settings.controlList.optionClicked("joystick");
 		settings.cameraList.optionClicked("top");
 		settings.accelerationList.optionClicked("auto");
@@ -252,8 +247,6 @@ public class MenuTests {
 		settings.sensitivitySlider.value = 3f;
 		settings.sfxToggle.buttonClicked();
 		settings.musicToggle.buttonClicked();
-		DataController.cameraChanged -= camera;
-		DataController.sensitivityChanged -= sensitivity;
 		Assert.Equal(new[] { "camera", "sensitivity 3" }, events);
 		Assert.Equal(0, QualitySettings.GetQualityLevel());
 		MenuSoundController sound = MenuSoundController.instance;
@@ -527,9 +520,11 @@ public class MenuTests {
 		Assert.Equal(synced.versionCode, JsonConvert.DeserializeObject<SyncedData>(ObscuredPrefs.GetString("settings")).versionCode);
 
 		int raised = 0;
-		SyncedData.campaignsChangedHandler campaigns = () => raised++;
-		SyncedData.campaignsChanged += campaigns;
-		data = Relaunch();
+		PlayerPrefs.Save();
+		GameRun.Relaunch();
+		SyncedData.campaignsChanged += () => raised++;
+		Player.Run(2f);
+		data = DataController.instance;
 		Assert.Equal(0, raised);
 		Sync("1");
 		synced = ApplicationController.instance.syncedData;
@@ -538,7 +533,6 @@ public class MenuTests {
 		Assert.Equal(0, synced.campaignAudiR8Count);
 		synced.SyncWithWeb(SyncType.ALL);
 		Player.Run(0.3f);
-		SyncedData.campaignsChanged -= campaigns;
 		Assert.Equal((1, 1), (raised, synced.campaignAudiR8Count));
 		Assert.Equal((1, pass), (data.user_id, data.pass));
 

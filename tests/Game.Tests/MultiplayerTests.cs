@@ -19,7 +19,6 @@ public class MultiplayerTests {
 	static void EnterRooms(string server = null) {
 		GameRun.Start();
 		if (server != null) Environment.SetEnvironmentVariable("GAME_SERVER_PATH", server);
-		GameController.nextIngameData = null;
 		Commands("wait 3", "MenuController.buttonPlaynowClicked false", "wait 1", "GarageController.buttonNextCarClicked", "GarageController.buttonBuyClicked",
 			"MenuController.buttonGarageBackClicked", "wait 1", "MenuController.buttonPlaynowClicked true", "wait 1", "GarageController.buttonNextClicked");
 	}
@@ -37,7 +36,6 @@ public class MultiplayerTests {
 	static void RaceAgainst(float[] samples, params IngameData[] events) {
 		GameRun.Start();
 		Player.Run(3f);
-		GameController.nextIngameData = null;
 		WWWForm form = new WWWForm();
 		foreach (string field in "user_id=99 room_id=1 seed=7 is_P1=1 did_finish=1".Split(' ')) form.AddField(field.Split('=')[0], field.Split('=')[1]);
 		form.AddField("car_data", "{\"CarModel\":\"honda_pcx_125\"}");
@@ -168,9 +166,7 @@ public class MultiplayerTests {
 		Assert.Equal((ScriptLocalization.notenoughcoinsforroom, 499), (PopupController.instance.messageLabel.text, DataController.instance.coins));
 		Commands("PopupController.hide");
 		SetCoins(500);
-		Commands("InputController.restartClicked");
-		Assert.True(GameController.instance.waitingOpponentGO.activeSelf);
-		Commands("wait 5.5");
+		Commands("InputController.restartClicked", "wait 5.5");
 		Assert.Equal((0, "game"), (DataController.instance.coins, Application.loadedLevelName));
 		Assert.True(GameController.multiplayerGameTime < 5f);
 

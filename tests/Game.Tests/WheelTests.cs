@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The bonus wheel (C8): a ticket a spin, the draw by realCount, the payout of the piece under the pin.</summary>
@@ -30,10 +29,6 @@ public class WheelTests {
 		GameRun.Command("mouse " + toX + " 360");
 		Player.Run(0.1f);
 		GameRun.Command("mouse " + toX + " 360 up");
-	}
-
-	static void TapPopupButton(int index) {
-		PopupController.instance.activeButtons[index].buttonSprite.GetComponent<Button>().onClick.Invoke();
 	}
 
 	[Fact]
@@ -84,7 +79,7 @@ public class WheelTests {
 		Assert.Equal(0, DataController.instance.miniGameSpinCount);
 		Assert.Equal(Vector2.zero, wheel.pieces.anchoredPosition);
 		Assert.True(PopupController.isOpen);
-		TapPopupButton(1);
+		GameRun.Command("click Buy");
 		Assert.True(TicketStoreController.isOpen);
 		TicketStoreController.instance.hide();
 		GameRun.Command("MiniGameController.buttonBackClicked");
@@ -92,7 +87,7 @@ public class WheelTests {
 
 		GameRun.Command("ApplicationController.pushNotificationReceived {\"freeTicket\":1}");
 		Player.Run(0.1f);
-		TapPopupButton(1);
+		GameRun.Command("click Yes");
 		Assert.True(MiniGameController.isOpen);
 		GameRun.Command("MiniGameController.buttonSwipeClicked");
 		Assert.True(wheel.isBusy);
@@ -154,7 +149,7 @@ public class WheelTests {
 		Assert.Equal(car.model, DataController.instance.lastSelectedCarModel);
 
 		Player.Run(4f);
-		MiniGameController.activePiece.buttonViewITEMClicked();
+		GameRun.Command("click button");
 		Assert.False(MiniGameController.isOpen);
 		Assert.Equal(ApplicationController.instance.cars.IndexOf(car), (int)Program.Resolve("GarageController.currentCarIndex"));
 		if (type == MiniGamePieceType.TIRE) Assert.Same(MiniGameController.unlockedTireModel, car.lastSelectedTire);
