@@ -55,6 +55,7 @@ public static partial class Scenes {
 		Part<ExtraLifeUIController>(canvas, false);
 		GameOverController gameOver = Part<GameOverController>(canvas, false);
 		gameOver.container = Closed("container", gameOver.transform);
+		Settings(canvas);
 		PauseController pause = Part<PauseController>(canvas);
 		pause.container = Closed("container", pause.transform);
 
@@ -81,20 +82,6 @@ public static partial class Scenes {
 			GameObject button = Closed("button" + i, popup.container, typeof(Image), typeof(Button));
 			return new PopupButton { gameObject = button, buttonSprite = button.GetComponent<Image>(), buttonLabel = Make("label", button.transform, typeof(Text)).GetComponent<Text>() };
 		}).ToList();
-	}
-
-	/// <summary>A new object named after its one component T; off where the race switches it on itself.</summary>
-	static T Part<T>(Transform parent, bool enabled = true) where T : Behaviour {
-		T part = Make(typeof(T).Name, parent, typeof(T)).GetComponent<T>();
-		part.enabled = enabled;
-		return part;
-	}
-
-	/// <summary>A panel, closed until its controller opens it.</summary>
-	static GameObject Closed(string name, Transform parent, params Type[] components) {
-		GameObject go = Make(name, parent, components);
-		go.SetActive(false);
-		return go;
 	}
 
 	/// <summary>A theme: LevelController with its road tiles (types and repeats in LevelTile's data), each a 50 long

@@ -18,11 +18,17 @@ public static partial class Scenes {
 		return item;
 	}
 
-	static void Garage(Transform canvas) {
+	/// <summary>The garage's 3D room; its camera comes first, as MenuController's Start may already move it.</summary>
+	static Transform Showroom() {
 		Transform showroom = Make("Garage", null).transform;
 		Transform target = Make("CameraTarget", showroom).transform;
-		Make("GarageCamera", showroom, typeof(Camera), typeof(GarageCameraController)).GetComponent<GarageCameraController>().target = target;
+		GameObject camera = Make("GarageCamera", showroom, typeof(Camera), typeof(GarageCameraController));
+		camera.tag = "MainCamera";
+		camera.GetComponent<GarageCameraController>().target = target;
+		return showroom;
+	}
 
+	static void Garage(Transform canvas, Transform showroom) {
 		GarageController garage = Make("GarageController", canvas, typeof(GarageController)).GetComponent<GarageController>();
 		garage.carContainer = Make("CarContainer", showroom).transform;
 		garage.carColorPrefab = garage.carTirePrefab = Resources.Load<GameObject>("Garage/CarColor");

@@ -11,41 +11,48 @@ public static partial class Scenes {
 		Player.RegisterPrefab("General/MenuSoundController", () => Make("MenuSoundController", null, typeof(MenuSoundController)));
 	}
 
-	static T MenuScreen<T>(Transform canvas) where T : Component { return Make(typeof(T).Name, canvas, typeof(T)).GetComponent<T>(); }
-
 	static void MenuCore(Transform canvas) {
 		GameObject app = Make("ApplicationController", null, typeof(ApplicationController), typeof(DataController));
 		app.GetComponent<ApplicationController>().menuSoundControllerPrefab = Resources.Load<GameObject>("General/MenuSoundController");
-		MenuScreen<MenuController>(canvas);
-		MenuScreen<SharedMenusController>(canvas);
+		Part<MenuController>(canvas);
+		Part<SharedMenusController>(canvas);
 
-		PopupController popup = MenuScreen<PopupController>(canvas);
-		popup.container = Hidden("container", popup.transform).transform;
+		PopupController popup = Part<PopupController>(canvas);
+		popup.container = Closed("container", popup.transform).transform;
 		popup.usableButtons = Enumerable.Range(1, 3).Select(i => {
-			GameObject b = Hidden("button" + i, popup.container);
+			GameObject b = Closed("button" + i, popup.container);
 			b.AddComponent<Image>();
 			b.AddComponent<Button>();
 			return new PopupButton { gameObject = b, buttonSprite = b.GetComponent<Image>(), buttonLabel = Make("label", b.transform, typeof(Text)).GetComponent<Text>() };
 		}).ToList();
 
-		MenuScreen<LoadingController>(canvas).container = Hidden("container", canvas.Find("LoadingController"));
-		MenuScreen<DailyBonusController>(canvas).container = Hidden("container", canvas.Find("DailyBonusController"));
-		ExitController exit = MenuScreen<ExitController>(canvas);
-		exit.container = Hidden("container", exit.transform);
+		Part<LoadingController>(canvas).container = Closed("container", canvas.Find("LoadingController"));
+		Part<DailyBonusController>(canvas).container = Closed("container", canvas.Find("DailyBonusController"));
+		ExitController exit = Part<ExitController>(canvas);
+		exit.container = Closed("container", exit.transform);
 		exit.exitAppsContainer = Make("exitApps", exit.container.transform);
 		exit.exitAppsUI = Enumerable.Range(1, 3).Select(i => {
 			GameObject slot = Make("app" + i, exit.exitAppsContainer.transform, typeof(Button));
 			return new ExitAppUI { container = slot, button = slot.GetComponent<Button>(), name = Make("name", slot.transform, typeof(Text)).GetComponent<Text>(),
 				icon = Make("icon", slot.transform, typeof(RawImage)).GetComponent<RawImage>() };
 		}).ToArray();
-		MenuScreen<FreeCarPopupController>(canvas).container = Hidden("container", canvas.Find("FreeCarPopupController"));
-		MenuScreen<HighlightController>(canvas).container = Hidden("container", canvas.Find("HighlightController"));
-		InviteController invite = MenuScreen<InviteController>(canvas);
-		invite.container = Hidden("container", invite.transform);
+		Part<FreeCarPopupController>(canvas).container = Closed("container", canvas.Find("FreeCarPopupController"));
+		Part<HighlightController>(canvas).container = Closed("container", canvas.Find("HighlightController"));
+		InviteController invite = Part<InviteController>(canvas);
+		invite.container = Closed("container", invite.transform);
 		invite.keyOn = Enumerable.Range(1, 3).Select(i => Make("key" + i, invite.container.transform, typeof(Image)).GetComponent<Image>()).ToArray();
 
-		SettingsController settings = MenuScreen<SettingsController>(canvas);
-		Transform panel = (settings.container = Hidden("container", settings.transform)).transform;
+		Settings(canvas);
+
+		BillboardController billboard = Make("Billboard", null, typeof(BillboardController), typeof(MeshRenderer)).GetComponent<BillboardController>();
+		billboard.meshRenderer = billboard.GetComponent<MeshRenderer>();
+		billboard.meshRenderer.materials = new[] { new Material(), new Material() };
+	}
+
+	/// <summary>Settings, opened from the menu and from the race's pause screen.</summary>
+	static void Settings(Transform canvas) {
+		SettingsController settings = Part<SettingsController>(canvas);
+		Transform panel = (settings.container = Closed("container", settings.transform)).transform;
 		settings.sfxToggle = Toggle(panel, "sfxToggle", settings.sfxChanged);
 		settings.musicToggle = Toggle(panel, "musicToggle", settings.musicChanged);
 		settings.controlList = Select(panel, "controlList", settings.controlChanged, "gyro", "buttons", "wheel", "joystick");
@@ -57,10 +64,6 @@ public static partial class Scenes {
 		sensitivity.minValue = 1f;
 		sensitivity.maxValue = 10f;
 		sensitivity.onValueChanged.AddListener(settings.sensitivityChanged);
-
-		BillboardController billboard = Make("Billboard", null, typeof(BillboardController), typeof(MeshRenderer)).GetComponent<BillboardController>();
-		billboard.meshRenderer = billboard.GetComponent<MeshRenderer>();
-		billboard.meshRenderer.materials = new[] { new Material(), new Material() };
 	}
 
 	static Checkbox Toggle(Transform panel, string name, UnityAction<bool> handler) {

@@ -92,6 +92,7 @@ public static class Program {
 		if (t == typeof(string)) return s;
 		if (t == typeof(GameObject)) return Player.FindAll(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == s);
 		if (t.IsEnum) return Enum.Parse(t, s, true);
+		if (!t.IsPrimitive && t != typeof(decimal)) return Newtonsoft.Json.JsonConvert.DeserializeObject(s, t);
 		return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
 	}
 
@@ -111,6 +112,7 @@ public static class Program {
 		bool first = true;
 		for (; i < parts.Length; i++, first = false) {
 			Type t = first ? type : value?.GetType() ?? throw new NullReferenceException(string.Join(".", parts.Take(i)) + " is null");
+			if (!first && value is IList list && int.TryParse(parts[i], out int n)) { value = list[n]; continue; }
 			object target = first ? null : value;
 			MemberInfo m = t.GetMember(parts[i], any | BindingFlags.Static | BindingFlags.Instance | BindingFlags.FlattenHierarchy).FirstOrDefault();
 			if (m == null) throw new ArgumentException("no member " + parts[i] + " of " + t.Name);

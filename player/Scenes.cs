@@ -22,11 +22,26 @@ public static partial class Scenes {
 		return go;
 	}
 
+	/// <summary>A new object named after its one component T; off where the race switches it on itself.</summary>
+	static T Part<T>(Transform parent, bool enabled = true) where T : Behaviour {
+		T part = Make(typeof(T).Name, parent, typeof(T)).GetComponent<T>();
+		part.enabled = enabled;
+		return part;
+	}
+
+	/// <summary>A panel, closed until its controller opens it.</summary>
+	static GameObject Closed(string name, Transform parent, params Type[] components) {
+		GameObject go = Make(name, parent, components);
+		go.SetActive(false);
+		return go;
+	}
+
 	static void MainMenu() {
+		Transform showroom = Showroom();
 		Transform canvas = Make("Canvas", null).transform;
 		MenuCore(canvas);
 		Store(canvas);
-		Garage(canvas);
+		Garage(canvas, showroom);
 		Wheel(canvas);
 		Rooms(canvas);
 	}

@@ -11,7 +11,7 @@ public static partial class Scenes {
 		});
 
 		StoreController store = Make("StoreController", canvas, typeof(StoreController)).GetComponent<StoreController>();
-		store.storeGO = Window("storeGO", store.transform);
+		store.storeGO = Closed("storeGO", store.transform);
 		store.paidTabGO = Make("paidTabGO", store.storeGO.transform);
 		store.freeTabGO = Make("freeTabGO", store.storeGO.transform);
 		store.freeTabGO.SetActive(false);
@@ -19,21 +19,16 @@ public static partial class Scenes {
 		foreach (CoinPack pack in store.coinPacks) pack.container = Make(pack.sku, store.paidTabGO.transform);
 
 		TicketStoreController tickets = Make("TicketStoreController", canvas, typeof(TicketStoreController)).GetComponent<TicketStoreController>();
-		tickets.container = Window("container", tickets.transform);
+		tickets.container = Closed("container", tickets.transform);
 		foreach (TicketPack pack in tickets.ticketPacks) pack.container = Make(pack.id, tickets.container.transform);
 
 		StarterPackController starter = Make("StarterPackController", canvas, typeof(StarterPackController)).GetComponent<StarterPackController>();
-		starter.container = Window("container", starter.transform);
+		starter.container = Closed("container", starter.transform);
 
 		PromotionController promotion = Make("PromotionController", canvas, typeof(PromotionController)).GetComponent<PromotionController>();
-		promotion.container = Window("container", promotion.transform);
+		promotion.container = Closed("container", promotion.transform);
 		promotion.enabled = false;
 	}
 
 	/// <summary>A window, closed until its controller opens it.</summary>
-	static GameObject Window(string name, Transform parent) {
-		GameObject go = Make(name, parent);
-		go.SetActive(false);
-		return go;
-	}
 }

@@ -16,7 +16,7 @@ public static partial class Scenes {
 	static void Wheel(Transform canvas) {
 		MiniGameController wheel = Make("MiniGameController", canvas, typeof(MiniGameController)).GetComponent<MiniGameController>();
 		wheel.transform.localScale = Vector3.one * (2f * 1.247f * Mathf.Tan(30f * Mathf.Deg2Rad) / Screen.height);
-		Transform container = wheel.container = Hidden("container", wheel.transform).transform;
+		Transform container = wheel.container = Closed("container", wheel.transform).transform;
 		wheel.pieces = (RectTransform)Make("pieces", container, typeof(Rigidbody2D)).transform;
 		wheel.pieces.GetComponent<Rigidbody2D>().isKinematic = true;
 		wheel.topPin = Make("topPin", container, typeof(BoxCollider2D)).transform;
@@ -24,9 +24,9 @@ public static partial class Scenes {
 		pin.isTrigger = true;
 		pin.size = new Vector2(4f, 200f);
 		wheel.bottomPin = Make("bottomPin", container).transform;
-		wheel.coinRain7Seconds = Hidden("coinRain7Seconds", container);
-		wheel.coinRain3Seconds = Hidden("coinRain3Seconds", container);
-		wheel.confettiRain2Seconds = Hidden("confettiRain2Seconds", container);
+		wheel.coinRain7Seconds = Closed("coinRain7Seconds", container);
+		wheel.coinRain3Seconds = Closed("coinRain3Seconds", container);
+		wheel.confettiRain2Seconds = Closed("confettiRain2Seconds", container);
 
 		List<MiniGamePieceData> strip = new List<MiniGamePieceData>();
 		foreach (MiniGamePieceData d in wheel.pieceDatas) for (int i = 0; i < d.count; i++) strip.Add(d);
@@ -37,18 +37,13 @@ public static partial class Scenes {
 			MiniGamePieceData d = strip[i % strip.Count];
 			MiniGamePiece p = piece.GetComponent<MiniGamePiece>();
 			p.data = new MiniGamePieceData { type = d.type, amount = d.amount };
-			p.youwinLabel = Hidden("youwinLabel", piece.transform).AddComponent<Text>();
-			p.button = Hidden("button", piece.transform).AddComponent<Image>();
+			p.youwinLabel = Closed("youwinLabel", piece.transform).AddComponent<Text>();
+			p.button = Closed("button", piece.transform).AddComponent<Image>();
 			p.button.gameObject.AddComponent<Button>().onClick.AddListener(p.buttonViewITEMClicked);
-			p.iconClose = Hidden("iconClose", piece.transform).AddComponent<Image>();
+			p.iconClose = Closed("iconClose", piece.transform).AddComponent<Image>();
 			p.iconClose.gameObject.AddComponent<Button>().onClick.AddListener(p.closeClicked);
 		}
 	}
 
 	/// <summary>A new object, inactive until the game shows it.</summary>
-	static GameObject Hidden(string name, Transform parent) {
-		GameObject go = Make(name, parent);
-		go.SetActive(false);
-		return go;
-	}
 }

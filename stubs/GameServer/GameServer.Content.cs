@@ -16,7 +16,7 @@ public static partial class GameServer {
 			string level = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(uri.AbsolutePath));
 			return Data("content")["bundles"].Any(b => (string)b == level) ? Text("bundle " + level) : null;
 		}
-		if (IsImage(uri)) return new Texture2D(1, 1).EncodeToPNG();
+		if (IsImage(uri)) return new Texture2D(16, 16).EncodeToPNG();
 		return null;
 	}
 

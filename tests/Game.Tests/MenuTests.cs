@@ -37,7 +37,7 @@ public class MenuTests {
 
 	/// <summary>A tap on the open popup's button with that label.</summary>
 	static void Press(string label) {
-		PopupController.instance.activeButtons.First(b => b.buttonLabel.text == label).buttonSprite.GetComponent<Button>().onClick.Invoke();
+		GameRun.Command("click " + label);
 		Player.Run(0.2f);
 	}
 
@@ -50,13 +50,13 @@ public class MenuTests {
 	}
 
 	/// <summary>Another device's first sync, posting what its game posts.</summary>
-	static JObject Sync(string referrer) {
+	static void Sync(string referrer) {
 		WWWForm form = new WWWForm();
 		form.AddField("user_id", 0);
 		form.AddField("pass", "");
 		form.AddField("sync_type", "USER");
 		form.AddField("referrer", referrer);
-		return JObject.Parse(new WWW("https://racing-api.example/cmd/sync", form).text);
+		new WWW("https://racing-api.example/cmd/sync", form);
 	}
 
 	static JObject ServerPlayer(int id) {
