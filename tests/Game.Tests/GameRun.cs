@@ -17,13 +17,19 @@ public static class GameRun {
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dir);
 		Environment.SetEnvironmentVariable("GAME_SERVER_PATH", Path.Combine(dir, "server"));
-		Relaunch(firstScene);
+		Launch(firstScene);
 	}
 
 	/// <summary>Starts the game again on the same saved data, as a new process would.</summary>
 	public static void Relaunch(string firstScene = "loader") {
+		PlayerPrefs.Save();
+		Launch(firstScene);
+	}
+
+	static void Launch(string firstScene) {
 		Player.Reset();
 		RestoreStatics();
+		UnityEngine.Random.seed = 1;
 		Scenes.Register();
 		Player.LoadLevel(firstScene);
 	}

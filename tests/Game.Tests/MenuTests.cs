@@ -23,7 +23,6 @@ public class MenuTests {
 
 	/// <summary>The app closed and started again on the same saved data and server.</summary>
 	static DataController Relaunch() {
-		PlayerPrefs.Save();
 		GameRun.Relaunch();
 		Player.Run(2f);
 		return DataController.instance;

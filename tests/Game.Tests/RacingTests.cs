@@ -14,11 +14,6 @@ public class RacingTests {
 			data.controlMode = ControlMode.JOYSTICK;
 			data.shouldDisplayTutorialForHighSpeed = data.shouldDisplayTutorialForNitro = false;
 		}
-		// Statics an earlier race of this process may have left set.
-		GameController.willDisplayTutorialForHighSpeed = GameController.willDisplayTutorialForNitro = false;
-		GameController.isNitroDown = GameController.isNitroActive = GameController.isInExtraTime = false;
-		Achievements.pendingAchievements = null;
-		typeof(InGameController).GetField("nextUIUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
 		ApplicationController.gameType = type;
 		ApplicationController.laneType = lane;
 		Application.LoadLevel("game");

@@ -16,24 +16,15 @@ public class StoreTests {
 		get { return JsonConvert.DeserializeObject<List<DataController.StoredTransaction>>(Data.latestCointransactions).Last().transactionType; }
 	}
 
-	/// <summary>A fresh start, run into the menu, with the store's statics as a new process has them.</summary>
+	/// <summary>A fresh start, run into the menu.</summary>
 	static void StartInMenu() {
-		ApplicationController.inventoryReady = false;
-		ApplicationController.isLoggedIn = false;
-		PromotionController.currentPromotion = null;
-		PromotionController.lastTimerUpdate = StarterPackController.lastTimerUpdate = -5;
-		foreach (FieldInfo f in typeof(FreeOfferData).GetFields(BindingFlags.Static | BindingFlags.NonPublic)) f.SetValue(null, false);
 		GameRun.Start();
 		Player.Run(3f);
 	}
 
 	/// <summary>Quits and starts the game again on the same saved data.</summary>
 	static void Relaunch() {
-		Player.Reset();
-		ApplicationController.didInitExecute = false;
-		PromotionController.currentPromotion = null;
-		Scenes.Register();
-		Player.LoadLevel("loader");
+		GameRun.Relaunch();
 		Player.Run(3f);
 	}
 
