@@ -5,7 +5,7 @@ using System;
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
 	[Serializable]
-	public struct ObscuredInt : IEquatable<ObscuredInt>
+	public struct ObscuredInt
 	{
 		static readonly Random keys = new Random();
 
@@ -23,10 +23,5 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator ObscuredInt(int value) { return new ObscuredInt(value); }
 		public static implicit operator int(ObscuredInt value) { return value.Value; }
-
-		public bool Equals(ObscuredInt other) { return Value == other.Value; }
-		public override bool Equals(object obj) { return obj is ObscuredInt && Equals((ObscuredInt)obj); }
-		public override int GetHashCode() { return Value.GetHashCode(); }
-		public override string ToString() { return Value.ToString(); }
 	}
 }

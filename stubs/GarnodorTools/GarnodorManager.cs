@@ -24,16 +24,9 @@ public static class GarnodorManager
 
 	public static event Action<bool> connectivityChangedEvent;           // now connected
 
-	internal static void raiseAuthenticationSucceeded(string playerId) { if (authenticationSucceededEvent != null) authenticationSucceededEvent(playerId); }
 	internal static void raiseAuthenticationFailed(int error) { if (authenticationFailedEvent != null) authenticationFailedEvent(error); }
-	internal static void raiseUserSignedOut() { if (userSignedOutEvent != null) userSignedOutEvent(); }
 	internal static void raisePurchaseSucceeded(Purchase purchase) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase); }
 	internal static void raisePurchaseFailed(string message, int error) { if (purchaseFailedEvent != null) purchaseFailedEvent(message, error); }
 	internal static void raiseQueryInventorySucceeded(List<Purchase> purchases, List<SkuInfo> skuInfos) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skuInfos); }
-	internal static void raisePushNotificationReceived(string json) { if (pushNotificationReceivedEvent != null) pushNotificationReceivedEvent(json); }
-	internal static void raisePushRegistrationComplete(string token) { if (pushRegistrationCompleteEvent != null) pushRegistrationCompleteEvent(token); }
-	internal static void raiseReferrerReceived(string referrer) { if (referrerReceivedEvent != null) referrerReceivedEvent(referrer); }
-	internal static void raiseQuestCompleted(Quest quest) { if (questCompletedEvent != null) questCompletedEvent(quest); }
 	internal static void raiseQuestMilestoneClaimed(QuestMilestone milestone) { if (questClaimedRewardsForQuestMilestoneEvent != null) questClaimedRewardsForQuestMilestoneEvent(milestone); }
-	internal static void raiseConnectivityChanged(bool nowConnected) { if (connectivityChangedEvent != null) connectivityChangedEvent(nowConnected); }
 }

@@ -57,11 +57,6 @@ namespace GarnodorTools
 			Debug.Log("PGS: quest " + questId + " changed state");
 		}
 
-		/// <summary>For tests: the games service reports a completed quest.</summary>
-		public static void completeQuest(Quest quest) {
-			GarnodorManager.raiseQuestCompleted(quest);
-		}
-
 		/// <summary>For tests: the games service reports a claimed quest milestone reward.</summary>
 		public static void claimQuestMilestone(QuestMilestone milestone) {
 			GarnodorManager.raiseQuestMilestoneClaimed(milestone);

@@ -37,7 +37,6 @@ namespace GarnodorTools
 
 	public class QuestMilestone
 	{
-		public string questId;
 		public string rewardData;   // JSON object, e.g. {"coins":500}
 	}
 

@@ -76,13 +76,6 @@ public class GoTween
 				set = value => propertyInfo.SetValue(target, value, null)
 			};
 		}
-		FieldInfo fieldInfo = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
-		if (fieldInfo != null) {
-			return new Channel {
-				get = () => fieldInfo.GetValue(target),
-				set = value => fieldInfo.SetValue(target, value)
-			};
-		}
 		throw new ArgumentException("GoTween: " + type.Name + " has no property " + name);
 	}
 
@@ -105,7 +98,6 @@ public class GoTween
 		if (a is float) return (float)a + Convert.ToSingle(b);
 		if (a is Vector2) return (Vector2)a + (Vector2)b;
 		if (a is Vector3) return (Vector3)a + (Vector3)b;
-		if (a is Color) return (Color)a + (Color)b;
 		throw new ArgumentException("GoTween: cannot tween a " + a.GetType().Name);
 	}
 
@@ -114,7 +106,6 @@ public class GoTween
 		if (a is float) return (float)a + (Convert.ToSingle(b) - (float)a) * t;
 		if (a is Vector2) return (Vector2)a + ((Vector2)b - (Vector2)a) * t;
 		if (a is Vector3) return (Vector3)a + ((Vector3)b - (Vector3)a) * t;
-		if (a is Color) return (Color)a + ((Color)b - (Color)a) * t;
 		throw new ArgumentException("GoTween: cannot tween a " + a.GetType().Name);
 	}
 

@@ -22,8 +22,8 @@ public class GoTweenConfig
 {
 	internal class Property
 	{
-		public string name;       // property or field of the target
-		public object endValue;   // float, Vector2, Vector3 or Color
+		public string name;       // property of the target
+		public object endValue;   // float, Vector2 or Vector3
 		public bool isRelative;   // endValue is added to the start value
 	}
 

@@ -1,27 +1,15 @@
 // Stand-in for the engine's animation types (UnityEngine: Animator, AnimationCurve, Keyframe). Animator holds the
-// state it was told to play and its parameters (nothing moves). AnimationCurve evaluates for real: cubic Hermite
+// state it was told to play (nothing moves). AnimationCurve evaluates for real: cubic Hermite
 // between keys from their tangents (an infinite tangent holds the left key's value), clamped outside the keys.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Animator : Behaviour {
-		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-		public float speed = 1f;
 		/// <summary>The state last passed to Play.</summary>
 		public string currentState { get; private set; }
 
 		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 		public void Play(string stateName, int layer, float normalizedTime) { currentState = stateName; }
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters[name] = false; }
-		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-		public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
 	}
 
 	[Serializable]
@@ -30,29 +18,19 @@ namespace UnityEngine {
 		public float value { get; set; }
 		public float inTangent { get; set; }
 		public float outTangent { get; set; }
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-		public Keyframe(float time, float value, float inTangent, float outTangent) {
-			this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-		}
 	}
 
 	[Serializable]
 	public class AnimationCurve {
 		Keyframe[] keyframes = new Keyframe[0];
 
-		public AnimationCurve() { }
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
 		/// <summary>The keys, kept sorted by time.</summary>
 		public Keyframe[] keys {
-			get { return (Keyframe[])keyframes.Clone(); }
 			set {
 				keyframes = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
 				Array.Sort(keyframes, (a, b) => a.time.CompareTo(b.time));
 			}
 		}
-		public int length { get { return keyframes.Length; } }
-		public Keyframe this[int index] { get { return keyframes[index]; } }
 
 		public float Evaluate(float t) {
 			Keyframe[] k = keyframes;

@@ -16,7 +16,6 @@ namespace UnityEngine {
 		public HideFlags hideFlags;
 
 		public virtual string name { get { return _name; } set { _name = value; } }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object other) { return other is Object o ? this == o : (other == null && destroyed); }
 		public override int GetHashCode() { return id; }
@@ -33,12 +32,10 @@ namespace UnityEngine {
 		public static Object Instantiate(Object original) { return Player.Clone(original, null, null, null); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Player.Clone(original, position, rotation, null); }
 		public static Object Instantiate(Object original, Transform parent) { return Player.Clone(original, null, null, parent); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Player.Clone(original, null, null, parent); }
 		public static void Destroy(Object obj) { Player.Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Player.Destroy(obj, t); }
 		public static void DestroyObject(Object obj) { Player.Destroy(obj, 0f); }
 		public static void DestroyObject(Object obj, float t) { Player.Destroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { Player.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object obj) {
 			GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
 			if (go != null) go.transform.root.gameObject.keep = true;
@@ -55,7 +52,6 @@ namespace UnityEngine {
 		internal bool keep;
 		internal bool asset;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] types) {
@@ -76,7 +72,6 @@ namespace UnityEngine {
 				return true;
 			}
 		}
-		public bool isStatic;
 
 		public void SetActive(bool value) {
 			if (value == activeSelfValue) return;
@@ -84,10 +79,6 @@ namespace UnityEngine {
 			activeSelfValue = value;
 			if (value) Player.Activate(this);
 			else foreach (GameObject g in before) Player.Deactivated(g);
-		}
-		public void SetActiveRecursively(bool value) {
-			foreach (Transform t in transform) t.gameObject.SetActiveRecursively(value);
-			SetActive(value);
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -107,16 +98,7 @@ namespace UnityEngine {
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			return Player.Descendants(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
 		}
-		public T GetComponentInParent<T>() {
-			for (Transform t = transform; t != null; t = t.parentTransform) {
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
 		public bool CompareTag(string t) { return tag == t; }
-		public void SendMessage(string method, object value = null) { Player.Send(this, method, value); }
-		public void BroadcastMessage(string method, object value = null) { foreach (GameObject g in Player.Descendants(this)) Player.Send(g, method, value); }
 
 		public static GameObject Find(string name) {
 			string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
@@ -128,9 +110,6 @@ namespace UnityEngine {
 				}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return Player.LiveObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Player.LiveObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
 
 	public class Component : Object {
@@ -147,10 +126,7 @@ namespace UnityEngine {
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
 		public bool CompareTag(string t) { return go.tag == t; }
-		public void SendMessage(string method, object value = null) { go.SendMessage(method, value); }
-		public void BroadcastMessage(string method, object value = null) { go.BroadcastMessage(method, value); }
 	}
 
 	public class Behaviour : Component {
@@ -175,14 +151,7 @@ namespace UnityEngine {
 		public void StopCoroutine(IEnumerator routine) { Player.StopCoroutines(this, c => c.routine == routine || c.root == routine); }
 		public void StopCoroutine(Coroutine routine) { Player.StopCoroutines(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { Player.StopCoroutines(this, c => c.method == methodName); }
-		public void StopAllCoroutines() { Player.StopCoroutines(this, c => true); }
-		public void Invoke(string methodName, float time) { Player.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Player.Invoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Player.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Player.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return Player.IsInvoking(this, methodName); }
-		public static void print(object message) { Debug.Log(message); }
-		public bool useGUILayout;
+		public void Invoke(string methodName, float time) { Player.Invoke(this, methodName, time); }
 	}
 
 	public class Transform : Component, IEnumerable {
@@ -255,19 +224,14 @@ namespace UnityEngine {
 		public Transform FindChild(string name) { return Find(name); }
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
 		public void SetSiblingIndex(int index) {
 			if (parentTransform == null) return;
 			List<Transform> list = parentTransform.children;
 			list.Remove(this);
 			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
 		}
-		public void DetachChildren() { foreach (Transform c in children.ToList()) c.SetParent(null, true); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		public void Translate(Vector3 t) { Translate(t, Space.Self); }
 		public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.Self ? rotation * t : t; }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
@@ -281,11 +245,6 @@ namespace UnityEngine {
 		public void Rotate(Vector3 axis, float angle, Space relativeTo) {
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			if (relativeTo == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle) {
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
@@ -306,13 +265,6 @@ namespace UnityEngine {
 			get { return new Vector2(localPosition.x, localPosition.y); }
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
 		}
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 		public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
-		public Vector2 offsetMin { get { return anchoredPosition - new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y); } }
-		public Vector2 offsetMax { get { return anchoredPosition + new Vector2(sizeDelta.x * (1 - pivot.x), sizeDelta.y * (1 - pivot.y)); } }
-		public enum Axis { Horizontal, Vertical }
-		public void SetSizeWithCurrentAnchors(Axis axis, float size) {
-			if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y); else sizeDelta = new Vector2(sizeDelta.x, size);
-		}
 	}
 }

@@ -13,18 +13,7 @@ namespace UnityEngine {
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForSecondsRealtime : YieldInstruction {
-		internal readonly float seconds;
-		public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public abstract class CustomYieldInstruction : IEnumerator {
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
 
 	public sealed class Coroutine : YieldInstruction {
 		internal MonoBehaviour owner;
@@ -37,9 +26,7 @@ namespace UnityEngine {
 
 	public static class Time {
 		public static float time, deltaTime, unscaledTime, unscaledDeltaTime, realtimeSinceStartup, timeSinceLevelLoad;
-		public static float timeScale = 1f, fixedDeltaTime = 0.02f, maximumDeltaTime = 0.3333333f, smoothDeltaTime;
-		public static float fixedTime { get { return time; } }
-		public static int frameCount;
+		public static float timeScale = 1f, fixedDeltaTime = 0.02f;
 	}
 
 	public static class Player {
@@ -55,7 +42,7 @@ namespace UnityEngine {
 		static readonly HashSet<Component> awoken = new HashSet<Component>(), started = new HashSet<Component>(), enabledSent = new HashSet<Component>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
-		static readonly List<(MonoBehaviour mb, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
+		static readonly List<(MonoBehaviour mb, string method, float at)> invokes = new List<(MonoBehaviour, string, float)>();
 		static readonly HashSet<(Component, Component)> touching = new HashSet<(Component, Component)>();
 		static int buildDepth, prefabDepth, cloneDepth;
 		static readonly List<Component> built = new List<Component>();
@@ -76,7 +63,7 @@ namespace UnityEngine {
 			destroys.Clear(); invokes.Clear(); touching.Clear(); prefabs.Clear(); built.Clear();
 			buildDepth = prefabDepth = 0; pendingLevel = null; loadedLevel = -1; loadedLevelName = ""; quitRequested = false;
 			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
-			Time.timeScale = 1f; Time.frameCount = 0;
+			Time.timeScale = 1f;
 			Input.Clear();
 			PlayerPrefs.Reload();
 		}
@@ -182,7 +169,7 @@ namespace UnityEngine {
 		}
 		static GameObject CloneHierarchy(GameObject source, Dictionary<Object, Object> map) {
 			GameObject g = new GameObject(source.name);
-			g.tag = source.tag; g.layer = source.layer; g.activeSelfValue = source.activeSelfValue;
+			g.tag = source.tag; g.activeSelfValue = source.activeSelfValue;
 			map[source] = g;
 			map[source.transform] = g.transform;
 			foreach (Component c in source.components.Skip(1)) map[c] = g.AddComponent(c.GetType());
@@ -274,7 +261,6 @@ namespace UnityEngine {
 				co.endOfFrame = false;
 				switch (y) {
 					case WaitForSeconds w: { float until = Time.time + w.seconds; co.waiting = () => Time.time < until; return; }
-					case WaitForSecondsRealtime w: { float until = Time.realtimeSinceStartup + w.seconds; co.waiting = () => Time.realtimeSinceStartup < until; return; }
 					case WaitForEndOfFrame _: co.waiting = null; co.endOfFrame = true; return;
 					case Coroutine other: co.waiting = () => !other.done; return;
 					case WWW www: co.waiting = () => !www.isDone; return;
@@ -292,13 +278,10 @@ namespace UnityEngine {
 			}
 			coroutines.RemoveAll(co => co.done);
 		}
-		internal static void Invoke(MonoBehaviour mb, string method, float delay, float repeat) { invokes.Add((mb, method, Time.time + delay, repeat)); }
-		internal static void CancelInvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.mb == mb && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Any(i => i.mb == mb && i.method == method); }
+		internal static void Invoke(MonoBehaviour mb, string method, float delay) { invokes.Add((mb, method, Time.time + delay)); }
 		static void RunInvokes() {
 			foreach (var i in invokes.Where(i => Time.time >= i.at).ToList()) {
 				invokes.Remove(i);
-				if (i.repeat > 0) invokes.Add((i.mb, i.method, i.at + i.repeat, i.repeat));
 				if (!i.mb.destroyed) Send(i.mb, i.method, null);
 			}
 		}
@@ -307,12 +290,10 @@ namespace UnityEngine {
 		/// <summary>Runs one frame.</summary>
 		public static void Step() {
 			float dt = frameTime;
-			Time.frameCount++;
 			Time.unscaledDeltaTime = dt;
 			Time.unscaledTime += dt;
 			Time.realtimeSinceStartup += dt;
 			Time.deltaTime = dt * Time.timeScale;
-			Time.smoothDeltaTime = Time.deltaTime;
 			Time.time += Time.deltaTime;
 			Time.timeSinceLevelLoad += Time.deltaTime;
 

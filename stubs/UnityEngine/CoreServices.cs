@@ -15,7 +15,6 @@ namespace UnityEngine {
 		public static int targetFrameRate = -1;
 		public static RuntimePlatform platform = RuntimePlatform.Android;
 		public static bool isPlaying { get { return true; } }
-		public static string version = "1.0";
 		public static int loadedLevel { get { return Player.loadedLevel; } }
 		public static string loadedLevelName { get { return Player.loadedLevelName; } }
 		/// <summary>PERSISTENT_DATA_PATH points it elsewhere (tests start empty there).</summary>
@@ -40,7 +39,6 @@ namespace UnityEngine {
 
 	public class TextAsset : Object {
 		public string text;
-		public byte[] bytes { get { return Encoding.UTF8.GetBytes(text ?? ""); } }
 	}
 
 	public static class Resources {
@@ -66,7 +64,6 @@ namespace UnityEngine {
 			blank.name = Path.GetFileName(path);
 			return blank;
 		}
-		public static void UnloadUnusedAssets() { }
 	}
 
 	public static class PlayerPrefs {
@@ -119,7 +116,7 @@ namespace UnityEngine {
 
 	/// <summary>A request answered by <see cref="handler"/> (the start sets it to the game server stand-in); with none
 	/// the device is offline. A handler answers the body, or null for a missing page.</summary>
-	public class WWW : IDisposable {
+	public class WWW {
 		public static Func<WWW, byte[]> handler;
 		public readonly string url;
 		public readonly byte[] postData;
@@ -156,20 +153,15 @@ namespace UnityEngine {
 		}
 		public Texture2D textureNonReadable { get { return texture; } }
 		public AssetBundle assetBundle { get { return error == null ? new AssetBundle { name = url } : null; } }
-		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 		public static WWW LoadFromCacheOrDownload(string url, int version) { WWW w = new WWW(url); if (w.error == null) Caching.Store(url, version); return w; }
 	}
 
 	public static class Debug {
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
-		public static bool isDebugBuild = false;
 	}
 
 	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
@@ -189,11 +181,8 @@ namespace UnityEngine {
 		public static Vector3 mousePosition;
 		public static Vector3 acceleration = new Vector3(0f, 0f, -1f);
 		public static List<Touch> touches = new List<Touch>();
-		public static bool multiTouchEnabled = true;
 
 		public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
-		public static float GetAxisRaw(string name) { return GetAxis(name); }
-		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 		public static bool GetMouseButton(int button) { return mouseHeld[button]; }
@@ -225,28 +214,19 @@ namespace UnityEngine {
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 	public static class Screen {
 		public static int width = 1280, height = 720;
-		public static float dpi = 320f;
 		public static int sleepTimeout = SleepTimeout.SystemSetting;
 	}
 	public static class SystemInfo {
 		public static string deviceUniqueIdentifier { get { return Environment.MachineName.GetHashCode().ToString("x8"); } }
-		public static string deviceModel = "Generic Android device";
-		public static int systemMemorySize = 2048, graphicsMemorySize = 512, processorCount = Environment.ProcessorCount;
-		public static string operatingSystem = "Android OS";
+		public static int systemMemorySize = 2048, processorCount = Environment.ProcessorCount;
 		public static bool supportsAccelerometer = true;
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 	public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-	public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-	public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+	public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 	public sealed class ExecuteInEditMode : Attribute { }
-	public sealed class DisallowMultipleComponent : Attribute { }
 	public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 	public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
-	public sealed class ContextMenu : Attribute { public ContextMenu(string item) { } }
 }

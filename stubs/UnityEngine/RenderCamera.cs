@@ -6,17 +6,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public class Camera : Behaviour {
 		public float fieldOfView = 60f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-		public float depth;
 		public int cullingMask = -1, eventMask = -1;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture;
 
 		/// <summary>The first enabled, active camera tagged "MainCamera", or null.</summary>
@@ -45,10 +39,6 @@ namespace UnityEngine {
 			return new Vector3(local.x / (2f * w) + 0.5f, local.y / (2f * h) + 0.5f, local.z);
 		}
 		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z)); }
-		public Vector3 WorldToScreenPoint(Vector3 p) {
-			Vector3 v = WorldToViewportPoint(p);
-			return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-		}
 	}
 
 	/// <summary>
@@ -58,20 +48,11 @@ namespace UnityEngine {
 	public struct LayerMask {
 		static readonly List<string> names = new List<string> {
 			"Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
-		public int value;
-		public static implicit operator int(LayerMask mask) { return mask.value; }
-		public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
 		public static int NameToLayer(string layerName) {
 			if (string.IsNullOrEmpty(layerName)) return -1;
 			int i = names.IndexOf(layerName);
 			if (i < 0 && names.Count < 32) { names.Add(layerName); i = names.Count - 1; }
 			return i;
-		}
-		public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] ?? "" : ""; }
-		public static int GetMask(params string[] layerNames) {
-			int mask = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-			return mask;
 		}
 	}
 
@@ -88,21 +69,20 @@ namespace UnityEngine {
 		public static Color fogColor = Color.gray;
 	}
 
-	public enum QualityLevel { Fastest, Fast, Simple, Good, Beautiful, Fantastic }
+	public enum QualityLevel { Fastest }
 
 	public static class QualitySettings {
 		static int level;
 		public static int GetQualityLevel() { return level; }
 		public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Mathf.Clamp(index, 0, 5); }
-		public static QualityLevel currentLevel { get { return (QualityLevel)level; } set { level = (int)value; } }
+		public static QualityLevel currentLevel { get { return (QualityLevel)level; } }
 	}
 
-	public enum LightmapsMode { Single = 0, NonDirectional = 0, Dual = 1, Directional = 2, CombinedDirectional = 2 }
+	public enum LightmapsMode { Single = 0 }
 
 	public class LightmapData {
 		public Texture2D lightmapFar;
-		public Texture2D lightmapNear;
 	}
 
 	public class LightProbes : Object { }
@@ -117,15 +97,12 @@ namespace UnityEngine {
 
 	public class TextMesh : Component {
 		public string text = "";
-		public Color color = Color.white;
 	}
 
 	public class ParticleSystem : Component {
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
-		public void Play(bool withChildren) { Play(); }
 		public void Stop() { isPlaying = false; }
-		public void Stop(bool withChildren) { Stop(); }
 		/// <summary>Emits particles at once; none are simulated here.</summary>
 		public void Emit(int count) { }
 	}

@@ -18,10 +18,8 @@ namespace UnityEngine {
 			return id;
 		}
 		internal static string PropertyName(int id) { return id >= 0 && id < idNames.Count ? idNames[id] : ""; }
-		public static void SetGlobalFloat(string name, float value) { globals[PropertyToID(name)] = value; }
 		public static void SetGlobalFloat(int id, float value) { globals[id] = value; }
 		public static void SetGlobalTexture(string name, Texture value) { globals[PropertyToID(name)] = value; }
-		public static void SetGlobalTexture(int id, Texture value) { globals[id] = value; }
 		public static void WarmupAllShaders() { }
 	}
 
@@ -42,15 +40,11 @@ namespace UnityEngine {
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-		public bool HasProperty(string name) { return values.ContainsKey(name); }
 		public void SetColor(string name, Color value) { values[name] = value; }
 		public Color GetColor(string name) { return values.TryGetValue(name, out object v) && v is Color c ? c : Color.white; }
 		public void SetTexture(string name, Texture value) { values[name] = value; }
-		public void SetTexture(int id, Texture value) { SetTexture(Shader.PropertyName(id), value); }
 		public Texture GetTexture(string name) { return values.TryGetValue(name, out object v) ? v as Texture : null; }
 		public void SetFloat(string name, float value) { values[name] = value; }
 		public void SetFloat(int id, float value) { SetFloat(Shader.PropertyName(id), value); }
-		public float GetFloat(string name) { return values.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-		public float GetFloat(int id) { return GetFloat(Shader.PropertyName(id)); }
 	}
 }

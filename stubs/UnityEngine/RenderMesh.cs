@@ -2,7 +2,6 @@
 // SkinnedMeshRenderer). A Mesh keeps its arrays for real (getters hand out copies, as the engine does), with
 // submeshes, bounds and normals computed from the vertices. Renderers hold their materials; nothing is drawn.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
@@ -31,14 +30,10 @@ namespace UnityEngine {
 		public Vector2[] uv { get { return Copy(uv0); } set { uv0 = Copy(value); } }
 		/// <summary>The second texture coordinate set; uv1 is the engine's older name for it.</summary>
 		public Vector2[] uv2 { get { return Copy(uvSecond); } set { uvSecond = Copy(value); } }
-		public Vector2[] uv1 { get { return uv2; } set { uv2 = value; } }
+		public Vector2[] uv1 { get { return uv2; } }
 		public Color[] colors { get { return Copy(cols); } set { cols = Copy(value); } }
-		public Color32[] colors32 {
-			get { return cols.Select(c => (Color32)c).ToArray(); }
-			set { cols = value == null ? new Color[0] : value.Select(c => (Color)c).ToArray(); }
-		}
 		public BoneWeight[] boneWeights { get { return Copy(weights); } set { weights = Copy(value); } }
-		public Matrix4x4[] bindposes { get { return Copy(poses); } set { poses = Copy(value); } }
+		public Matrix4x4[] bindposes { get { return Copy(poses); } }
 
 		/// <summary>All submeshes' triangles joined; setting it makes the mesh one submesh.</summary>
 		public int[] triangles {
@@ -64,7 +59,7 @@ namespace UnityEngine {
 			submeshes = s;
 		}
 
-		public Bounds bounds { get { return boundsValue; } set { boundsValue = value; } }
+		public Bounds bounds { get { return boundsValue; } }
 		public void RecalculateBounds() {
 			if (verts.Length == 0) { boundsValue = new Bounds(Vector3.zero, Vector3.zero); return; }
 			Vector3 min = verts[0], max = verts[0];
@@ -86,11 +81,6 @@ namespace UnityEngine {
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			norms = n;
 		}
-		public void Clear() {
-			verts = new Vector3[0]; norms = new Vector3[0]; tans = new Vector4[0]; uv0 = new Vector2[0]; uvSecond = new Vector2[0];
-			cols = new Color[0]; weights = new BoneWeight[0]; poses = new Matrix4x4[0]; submeshes = new[] { new int[0] };
-			boundsValue = new Bounds(Vector3.zero, Vector3.zero);
-		}
 		public void MarkDynamic() { }
 
 		internal Mesh Duplicate() {
@@ -110,7 +100,6 @@ namespace UnityEngine {
 				if (!ownMesh || meshValue == null) { meshValue = meshValue != null ? meshValue.Duplicate() : new Mesh(); ownMesh = true; }
 				return meshValue;
 			}
-			set { meshValue = value; ownMesh = true; }
 		}
 	}
 
@@ -118,17 +107,13 @@ namespace UnityEngine {
 		Material[] mats = new Material[0];
 		bool ownMaterials;
 		public int lightmapIndex = -1;
-		public string sortingLayerName = "Default";
-		public int sortingOrder;
 
 		/// <summary>The materials as set; a renderer that has none gets one blank material, as art stays blank here.</summary>
 		public Material[] sharedMaterials {
 			get { if (mats.Length == 0) mats = new[] { new Material() }; return (Material[])mats.Clone(); }
-			set { mats = value == null ? new Material[0] : (Material[])value.Clone(); ownMaterials = false; }
 		}
 		public Material sharedMaterial {
 			get { return sharedMaterials[0]; }
-			set { if (mats.Length == 0) mats = new Material[1]; else mats = (Material[])mats.Clone(); mats[0] = value; ownMaterials = false; }
 		}
 		/// <summary>This renderer's own copies of its materials (made on first use, as the engine does).</summary>
 		public Material[] materials {
@@ -141,7 +126,6 @@ namespace UnityEngine {
 		}
 		public Material material {
 			get { return materials[0]; }
-			set { sharedMaterial = value; ownMaterials = true; }
 		}
 	}
 

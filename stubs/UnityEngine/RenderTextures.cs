@@ -7,18 +7,14 @@ using System.IO;
 using System.IO.Compression;
 
 namespace UnityEngine {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
+	public enum RenderTextureFormat { ARGB32 = 0 }
 
 	public class Texture : Object {
 		protected int widthValue, heightValue;
 		public int width { get { return widthValue; } }
 		public int height { get { return heightValue; } }
 		public int anisoLevel = 1;
-		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode;
 	}
 
 	public class Texture2D : Texture {
@@ -37,20 +33,10 @@ namespace UnityEngine {
 			pixels = new Color[w * h];
 		}
 
-		public Color GetPixel(int x, int y) {
-			return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-		}
 		public void SetPixel(int x, int y, Color color) {
 			if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
 		}
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-		public void SetPixels(Color[] colors) {
-			if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-			colors.CopyTo(pixels, 0);
-		}
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public bool Resize(int w, int h) { Init(w, h); return true; }
 
 		/// <summary>Copies a block of the active render target (RenderTexture.active, or the screen) to (destX, destY).</summary>
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -161,8 +147,6 @@ namespace UnityEngine {
 		public RenderTextureFormat format;
 		public int antiAliasing = 1;
 
-		public RenderTexture() : this(256, 256, 24) { }
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) {
 			widthValue = width; heightValue = height; this.depth = depth; this.format = format;
 		}
@@ -183,13 +167,7 @@ namespace UnityEngine {
 	public class Cubemap : Texture { }
 
 	public class Sprite : Object {
-		public Texture2D texture;
 		public Rect rect;
-		public Vector2 pivot;
-		public Sprite() { }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
-			return new Sprite { texture = texture, rect = rect, pivot = pivot };
-		}
 	}
 
 	public static class GL {

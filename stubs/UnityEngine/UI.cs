@@ -7,19 +7,10 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine {
-	public struct UIVertex {
-		public Vector3 position;
-		public Vector3 normal;
-		public Color32 color;
-		public Vector2 uv0;
-		public Vector2 uv1;
-		public Vector4 tangent;
-	}
+	public struct UIVertex { }
 
 	public class CanvasGroup : Behaviour {
 		public float alpha = 1f;
-		public bool interactable = true;
-		public bool blocksRaycasts = true;
 	}
 }
 
@@ -28,7 +19,6 @@ namespace UnityEngine.UI {
 		static Material defaultMaterial;
 		Material materialValue;
 		public Color color = Color.white;
-		public bool raycastTarget = true;
 		/// <summary>The set material, or the shared default UI material when none is set.</summary>
 		public virtual Material material {
 			get { return materialValue ?? (defaultMaterial ?? (defaultMaterial = new Material { name = "Default UI Material" })); }
@@ -76,20 +66,16 @@ namespace UnityEngine.UI {
 	public class Slider : Selectable {
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 		float minValueField, maxValueField = 1f, valueField;
-		bool wholeNumbersField;
 		public SliderEvent onValueChanged = new SliderEvent();
 
-		public float minValue { get { return minValueField; } set { minValueField = value; Set(valueField, true); } }
-		public float maxValue { get { return maxValueField; } set { maxValueField = value; Set(valueField, true); } }
-		public bool wholeNumbers { get { return wholeNumbersField; } set { wholeNumbersField = value; Set(valueField, true); } }
+		public float minValue { set { minValueField = value; Set(valueField, true); } }
+		public float maxValue { set { maxValueField = value; Set(valueField, true); } }
 		public float value { get { return valueField; } set { Set(value, true); } }
 		public float normalizedValue {
-			get { return Mathf.Approximately(minValueField, maxValueField) ? 0f : Mathf.InverseLerp(minValueField, maxValueField, valueField); }
 			set { this.value = Mathf.Lerp(minValueField, maxValueField, value); }
 		}
 		void Set(float input, bool send) {
 			float v = Mathf.Clamp(input, Mathf.Min(minValueField, maxValueField), Mathf.Max(minValueField, maxValueField));
-			if (wholeNumbersField) v = Mathf.Round(v);
 			if (v == valueField) return;
 			valueField = v;
 			if (send) onValueChanged.Invoke(v);
@@ -106,14 +92,9 @@ namespace UnityEngine.UI {
 
 	public class Shadow : UIBehaviour {
 		public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-		public Vector2 effectDistance = new Vector2(1f, -1f);
 	}
 
-	public class Mask : UIBehaviour {
-		public bool showMaskGraphic = true;
-	}
+	public class Mask : UIBehaviour { }
 
-	public class HorizontalLayoutGroup : UIBehaviour {
-		public float spacing;
-	}
+	public class HorizontalLayoutGroup : UIBehaviour { }
 }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	[Serializable]
 	public abstract class UnityEventBase {
@@ -18,22 +17,13 @@ namespace UnityEngine.Events {
 	// Invoke runs over a copy, so a listener may add or remove listeners while the event runs.
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveListener(UnityAction call) { calls.Remove(call); }
 		public void Invoke() { foreach (UnityAction d in calls.ToArray()) d(); }
 	}
 
 	[Serializable]
 	public class UnityEvent<T0> : UnityEventBase {
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in calls.ToArray()) d(arg0); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase {
-		public void AddListener(UnityAction<T0, T1> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { calls.Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> d in calls.ToArray()) d(arg0, arg1); }
 	}
 }
 
@@ -44,8 +34,6 @@ namespace UnityEngine.EventSystems {
 	public class BaseEventData { }
 
 	public class PointerEventData : BaseEventData {
-		public Vector2 position;
 		public Vector2 delta;
-		public Vector2 pressPosition;
 	}
 }
