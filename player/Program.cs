@@ -8,9 +8,13 @@ using System.Reflection;
 using UnityEngine;
 
 public static class Program {
-	public static int Main() {
+	public static int Main(string[] args) {
 		Scenes.Register();
 		Player.LoadLevel("loader");
+		if (args.Length > 0) {
+			while (Application.loadedLevelName == "loader") Player.Step();
+			Player.LoadLevel(args[0]);
+		}
 		string line;
 		while (!Player.quitRequested && (line = Console.ReadLine()) != null) {
 			try { Run(line.Trim()); }
@@ -41,8 +45,11 @@ public static class Program {
 				return;
 		}
 		int dot = words[0].LastIndexOf('.');
-		int index = Index(words[0].Substring(0, dot), out string typeName);
-		Type type = FindType(typeName);
+		string path = words[0].Substring(0, dot);
+		int index = Index(path, out string typeName);
+		Type type = typeof(ApplicationController).Assembly.GetType(typeName);
+		object owner = type == null ? Resolve(path) ?? throw new NullReferenceException(path + " is null") : null;
+		type = FindType((owner?.GetType() ?? type).FullName);
 		string name = words[0].Substring(dot + 1);
 		string[] args = words.Skip(1).ToArray();
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
@@ -50,16 +57,17 @@ public static class Program {
 			?? throw new ArgumentException("no method " + words[0] + " taking " + args.Length + " arguments");
 		ParameterInfo[] ps = method.GetParameters();
 		object[] values = ps.Select((p, i) => i < args.Length ? Parse(args[i], p.ParameterType) : p.DefaultValue).ToArray();
-		object target = method.IsStatic ? null : Instance(type, index);
+		object target = method.IsStatic ? null : owner ?? Instance(type, index);
 		object result = method.Invoke(target, values);
-		if (result is IEnumerator routine) ((MonoBehaviour)Instance(type, index)).StartCoroutine(routine);
+		if (result is IEnumerator routine) ((MonoBehaviour)(owner ?? Instance(type, index))).StartCoroutine(routine);
 	}
 
 	/// <summary>"Type#2" is the second instance of Type in the scene; "Type" the first.</summary>
 	static int Index(string word, out string name) {
 		int hash = word.IndexOf('#');
-		name = hash < 0 ? word : word.Substring(0, hash);
-		return hash < 0 ? 1 : int.Parse(word.Substring(hash + 1));
+		bool numbered = hash >= 0 && int.TryParse(word.Substring(hash + 1), out int n);
+		name = numbered ? word.Substring(0, hash) : word;
+		return numbered ? int.Parse(word.Substring(hash + 1)) : 1;
 	}
 
 	/// <summary>A tap on the active button that says the label (or is named so; NAME#N the N-th so named): its onClick runs.</summary>
@@ -92,6 +100,7 @@ public static class Program {
 		if (t == typeof(string)) return s;
 		if (t == typeof(GameObject)) return Player.FindAll(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == s);
 		if (t.IsEnum) return Enum.Parse(t, s, true);
+		if (t == typeof(UnityEngine.EventSystems.BaseEventData)) t = typeof(UnityEngine.EventSystems.PointerEventData);
 		if (!t.IsPrimitive && t != typeof(decimal)) return Newtonsoft.Json.JsonConvert.DeserializeObject(s, t);
 		return Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
 	}
