@@ -279,6 +279,8 @@ public class ApplicationController : MonoBehaviour
 
     void authenticationFailed(int error)
     {
+        if (!isLoggedIn) { return; }
+        
         Debug.Log("auth_fail");
         isLoggedIn = false;
         DataController.instance.rejectedSignIn = true;

@@ -180,13 +180,13 @@ public class MenuTests {
 	[Fact]
 	public void SignInFailsHereAndSignOutShowsTheButtonAgain() {
 		DataController data = Menu();
+		SharedMenusController top = SharedMenusController.instance;
 		GameRun.Command("SharedMenusController.buttonSigninClicked");
-		Assert.True(data.rejectedSignIn);
-		Assert.False(ApplicationController.isLoggedIn);
+		Assert.False(data.rejectedSignIn || ApplicationController.isLoggedIn);
+		Assert.True(top.signinButtonGO.activeSelf);
 
 		ApplicationController.loginWithTestUser();
 		Player.Run(0.5f);
-		SharedMenusController top = SharedMenusController.instance;
 		Assert.True(top.userInfoGO.activeSelf && !top.signinButtonGO.activeSelf);
 		Assert.Equal("TestRider", top.usernameLabel.text);
 		Assert.Equal("TestRider", (string)ServerPlayer(data.user_id)["name"]);
@@ -202,9 +202,8 @@ public class MenuTests {
 	[Fact]
 	public void SocialButtonsAskForSignInAndQuestRewardsPayOut() {
 		DataController data = Menu();
-		GameRun.Command("MenuController.buttonQuestsClicked");
+		Assert.Contains("PGS: sign-in failed", Logged(() => GameRun.Command("MenuController.buttonQuestsClicked")));
 		Assert.InRange(data.featureUsageQuests, Utilities.currentTimestamp - 5, Utilities.currentTimestamp);
-		Assert.True(data.rejectedSignIn);
 
 		int coins = data.coins, tickets = data.tickets;
 		PGS.claimQuestMilestone(new QuestMilestone { rewardData = "{\"coins\":500}" });
