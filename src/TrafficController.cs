@@ -48,6 +48,13 @@ public class TrafficController : MonoBehaviour {
 			neCar.Setup();
 		}
 		
+		resetTraffic();
+		
+		
+	}
+	
+	public void resetTraffic(){
+		
 		if(ApplicationController.gameType == GameType.FREE_RIDE){
 			minSpeed = carController.cachedCarData.upgradedMaxSpeed * (GameController.instance.freeModeSpeed*0.4f + 0.6f) - 50f;
 			maxSpeed = carController.cachedCarData.upgradedMaxSpeed * (GameController.instance.freeModeSpeed*0.4f + 0.6f) - 10f;
@@ -55,13 +62,6 @@ public class TrafficController : MonoBehaviour {
 			minSpeed = 10f + carController.cachedCarData.upgradedMaxSpeed/5f;
 			maxSpeed = 50f + carController.cachedCarData.upgradedMaxSpeed/5f;
 		}
-		
-		resetTraffic();
-		
-		
-	}
-	
-	public void resetTraffic(){
 		
 		for (int i = activeAI.Count-1; i >= 0; i--) {
 			

@@ -380,16 +380,21 @@ public class RacingTests {
 		Assert.Equal((GameStatus.INGAME, 1f), (GameController.gameStatus, Time.timeScale));
 		Assert.True(car.transform.position.z > z);
 
-		// Restart from pause in free ride opens the settings again; closing them starts the run over.
+		// Restart from pause in free ride opens the settings again; closing them starts the run over with their density and speed.
 		GameRun.Command("InputController.pauseClicked");
 		GameRun.Command("InputController.restartClicked");
 		Player.Step();
 		Assert.True(FreeModeSettingsController.instance.container.activeSelf);
 		GameRun.Command("FreeModeSettingsController.densityChanged 1");
+		GameRun.Command("FreeModeSettingsController.speedChanged 0");
 		GameRun.Command("FreeModeSettingsController.buttonCloseClicked");
-		Assert.Equal((14, GameStatus.STARTING, Vector3.zero), (GameController.instance.trafficController.maxAICount, GameController.gameStatus, car.transform.position));
-		Player.Run(2f);
+		TrafficController traffic = GameController.instance.trafficController;
+		Assert.Equal((14, GameStatus.STARTING, Vector3.zero), (traffic.maxAICount, GameController.gameStatus, car.transform.position));
+		Player.Run(3f);
 		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
+		float max = car.cachedCarData.upgradedMaxSpeed * 0.6f;
+		Assert.NotEmpty(traffic.activeAI);
+		Assert.All(traffic.activeAI, ai => Assert.InRange(ai.speed, max - 53f, max - 10f));
 
 		Player.Broadcast("OnApplicationPause", true);
 		Assert.Equal(GameStatus.PAUSED, GameController.gameStatus);
