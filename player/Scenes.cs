@@ -13,6 +13,7 @@ public static partial class Scenes {
 		RegisterGaragePrefabs();
 		RegisterGamePrefabs();
 		RegisterMultiplayerPrefabs();
+		RegisterToolScenes();
 	}
 
 	/// <summary>A new object under parent with the given components.</summary>
