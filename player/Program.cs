@@ -24,7 +24,7 @@ public static class Program {
 		return 0;
 	}
 
-	/// <summary>Runs one command: wait, print, axis, key, mouse, or Type.method [args].</summary>
+	/// <summary>Runs one command: wait, print, axis, tilt, key, mouse, touch, click, pause, connection, or Type.method [args].</summary>
 	public static void Run(string line) {
 		string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0 || words[0].StartsWith("#")) return;
@@ -32,6 +32,16 @@ public static class Program {
 			case "wait": Player.Run(Number(words[1])); return;
 			case "print": Console.WriteLine(Format(Resolve(words[1]))); return;
 			case "axis": Input.SetAxis(words[1], Number(words[2])); return;
+			case "tilt": Input.acceleration = new Vector3(Number(words[1]), Number(words[2]), Number(words[3])); return;
+			case "pause":
+				Player.Broadcast("OnApplicationPause", true);
+				Time.realtimeSinceStartup += Number(words[1]);
+				Player.Broadcast("OnApplicationPause", false);
+				return;
+			case "connection":
+				WWW.handler = words[1] == "on" ? GameServer.Handle : (Func<WWW, byte[]>)null;
+				GarnodorTools.Tools.connectivityChanged();
+				return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2] == "down"); return;
 			case "click": Click(line.Substring(6).Trim()); return;
 			case "touch":

@@ -28,5 +28,6 @@ public static class GarnodorManager
 	internal static void raisePurchaseSucceeded(Purchase purchase) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase); }
 	internal static void raisePurchaseFailed(string message, int error) { if (purchaseFailedEvent != null) purchaseFailedEvent(message, error); }
 	internal static void raiseQueryInventorySucceeded(List<Purchase> purchases, List<SkuInfo> skuInfos) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skuInfos); }
+	internal static void raiseConnectivityChanged(bool nowConnected) { if (connectivityChangedEvent != null) connectivityChangedEvent(nowConnected); }
 	internal static void raiseQuestMilestoneClaimed(QuestMilestone milestone) { if (questClaimedRewardsForQuestMilestoneEvent != null) questClaimedRewardsForQuestMilestoneEvent(milestone); }
 }

@@ -1,6 +1,6 @@
-// Stand-in for GarnodorTools.Tools, the device SDK's install referrer and network state. The game
-// server stand-in answers in-process, so the device is always connected and the connection
-// monitor has no change to report.
+// Stand-in for GarnodorTools.Tools, the device SDK's install referrer and network state. The device
+// is connected while the engine's web requests reach a server (the start's `connection` command turns
+// it off and on); the connection monitor reports a change while it runs.
 
 namespace GarnodorTools
 {
@@ -12,11 +12,16 @@ namespace GarnodorTools
 		}
 
 		public static bool isConnected {
-			get { return true; }
+			get { return UnityEngine.WWW.handler != null; }
 		}
 
-		public static void enableConnectionMonitor() { }
+		static bool monitoring;
 
-		public static void disableConnectionMonitor() { }
+		public static void enableConnectionMonitor() { monitoring = true; }
+
+		public static void disableConnectionMonitor() { monitoring = false; }
+
+		/// <summary>The device's network went off or on: the monitor, while it runs, tells the game.</summary>
+		public static void connectivityChanged() { if (monitoring) GarnodorManager.raiseConnectivityChanged(isConnected); }
 	}
 }
