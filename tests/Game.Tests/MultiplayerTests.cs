@@ -182,16 +182,21 @@ public class MultiplayerTests {
 	public void AwayMoreThanThreeSecondsEndsTheRace() {
 		RaceAgainst(new[] { 0f, 0f, 100f, 10f });
 		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
-		Player.Broadcast("OnApplicationPause", true);
-		Player.Run(2.9f);
-		Player.Broadcast("OnApplicationPause", false);
-		Player.Run(0.5f);
+		Commands("pause 2.9", "wait 0.5");
 		Assert.Equal((GameStatus.INGAME, false), (GameController.gameStatus, PopupController.isOpen));
-		Player.Broadcast("OnApplicationPause", true);
-		Player.Run(3.2f);
-		Player.Broadcast("OnApplicationPause", false);
-		Player.Run(0.5f);
+		Commands("pause 3.2", "wait 0.5");
 		Assert.Equal((GameStatus.GAMEOVER, 0f, ScriptLocalization.connectionlost), (GameController.gameStatus, Time.timeScale, PopupController.instance.titleLabel.text));
+	}
+
+	[Fact]
+	public void FourSecondsWithoutConnectionEndTheRace() {
+		RaceAgainst(new[] { 0f, 0f, 100f, 10f });
+		Commands("connection off", "wait 3.9");
+		Assert.True(GameController.instance.connectionLostLabel.activeSelf);
+		Commands("connection on", "connection off", "wait 3.9");
+		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
+		Commands("wait 0.2");
+		Assert.Equal((GameStatus.GAMEOVER, false, ScriptLocalization.connectionlost), (GameController.gameStatus, GameController.instance.connectionLostLabel.activeSelf, PopupController.instance.titleLabel.text));
 	}
 
 	[Fact]

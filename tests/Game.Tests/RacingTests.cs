@@ -97,6 +97,15 @@ public class RacingTests {
 		Assert.True(InputController.isGasPressed);
 		Assert.True(InputController.steeringAngle > 0.5f);
 		Assert.True(GameController.carController.transform.position.x > 0.5f);
+
+		// The wheel: a drag of 32 px on the 1280 px screen is half a lock, the wheel turned 30 degrees.
+		GameRun.Command("SettingsController.controlChanged wheel");
+		GameRun.Command("InputController.steerRightPressed false");
+		Player.Run(0.5f);
+		GameRun.Command("InputController.steerPressed true");
+		GameRun.Command("InputController.steerDragged {\"delta\":{\"x\":-32,\"y\":0}}");
+		Player.Step();
+		Assert.Equal((-0.5f, 30f), (InputController.steeringAngle, Mathf.Round(input.steeringWheelTransform.localEulerAngles.z)));
 	}
 
 	[Fact]
