@@ -293,15 +293,15 @@ public class GarageTests {
 		OpenGarage();
 		DataController.instance.lastSelectedLevel = "village";
 		DataController.instance.lastSelectedGameMode = "twoway";
-		DataController.instance.highscoreForTwoWay = 1234;
+		DataController.instance.highscoreForOneWay = 1234;   // two-way runs' record (GameOverController)
 		GameRun.Command("GarageController.buttonNextClicked");
 		Assert.True(LevelMenuController.instance.nextButton.interactable);
 		Assert.True(LevelMenuController.instance.levelFromID("village").selectedBG.enabled);
 		GameRun.Command("LevelMenuController.buttonNextClicked");
 		ModeSelectController modes = ModeSelectController.instance;
-		Assert.Equal("1234", modes.gameModes[1].highScoreLabel.text);
-		Assert.True(modes.gameModes[1].selectedBG.enabled);
-		Assert.False(modes.gameModes[0].selectedBG.enabled);
+		Assert.Equal("1234", modes.gameModes[0].highScoreLabel.text);
+		Assert.True(modes.gameModes[0].selectedBG.enabled);
+		Assert.False(modes.gameModes[1].selectedBG.enabled);
 		GameRun.Command("ModeSelectController.buttonBackClicked");
 		Assert.Equal(MenuState.LEVELSELECT, MenuController.menuState);
 		GameRun.Command("LevelMenuController.buttonBackClicked");

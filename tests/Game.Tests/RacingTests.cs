@@ -431,6 +431,15 @@ public class RacingTests {
 		Player.Run(1.5f);
 		Assert.Equal("+" + GameController.getFinalDistanceCoins(), GameOverController.instance.distanceCoinsLabel.text);
 		Assert.True(GameOverController.instance.newHighScore.enabled);
+
+		// The one-way (four-lane) run's best shows on the oneway button of the mode select.
+		GameRun.Command("InputController.homeClicked");
+		Player.Run(2f);
+		GameRun.Command("MenuController.buttonPlaynowClicked false");
+		Player.Run(1f);
+		GameRun.Command("GarageController.buttonNextClicked");
+		GameRun.Command("LevelMenuController.buttonNextClicked");
+		Assert.Equal(((int)score).ToString(), ModeSelectController.instance.gameModes.First(mode => mode.id == "oneway").highScoreLabel.text);
 	}
 
 	[Theory]
