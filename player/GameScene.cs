@@ -76,6 +76,7 @@ public static partial class Scenes {
 		loading.container = Closed("container", loading.transform);
 		TicketStoreController tickets = Part<TicketStoreController>(canvas);
 		tickets.container = Closed("container", tickets.transform);
+		foreach (TicketPack pack in tickets.ticketPacks) pack.container = Make(pack.id, tickets.container.transform);
 		PopupController popup = Part<PopupController>(canvas);
 		popup.container = Closed("container", popup.transform).transform;
 		popup.usableButtons = Enumerable.Range(0, 2).Select(i => {
