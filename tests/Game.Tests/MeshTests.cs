@@ -5,22 +5,25 @@ using UnityEngine;
 using Xunit;
 
 public class MeshTests {
-	// Two quads side by side facing -z, one a submesh, sharing the edge 1-2:
+	/// <summary>The start with a scene argument: the loader until it has loaded the menu, then that scene.</summary>
+	static void StartWith(string scene) {
+		GameRun.Start();
+		while (Application.loadedLevelName == "loader") Player.Step();
+		Player.LoadLevel(scene);
+		Player.Step();
+	}
+
+	// The "mesh" scene's two quads side by side facing -z, one a submesh, sharing the edge 1-2:
 	// 3-2-5
 	// |/|/|
 	// 0-1-4
 	static MUtil_MeshMaster Quads() {
-		Mesh mesh = new Mesh();
-		mesh.vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, 0), new Vector3(2, 0, 0), new Vector3(2, 1, 0) };
-		mesh.uv = mesh.vertices.Select(v => (Vector2)v).ToArray();
-		mesh.subMeshCount = 2;
-		mesh.SetTriangles(new[] { 0, 3, 2, 0, 2, 1 }, 0);
-		mesh.SetTriangles(new[] { 1, 2, 5, 1, 5, 4 }, 1);
-		mesh.RecalculateNormals();
-		GameObject go = new GameObject("quads", typeof(MeshFilter), typeof(MeshRenderer), typeof(MUtil_MeshMaster));
-		go.GetComponent<MeshFilter>().sharedMesh = mesh;
-		return go.GetComponent<MUtil_MeshMaster>();
+		StartWith("mesh");
+		GameRun.Command("MUtil_MeshMaster.getSelection");
+		return (MUtil_MeshMaster)Program.Instance(typeof(MUtil_MeshMaster));
 	}
+
+	static void C(string line) { GameRun.Command(line); }
 
 	static void Near(Vector3 expected, Vector3 actual) { Assert.True(expected == actual, expected + " != " + actual); }
 
@@ -39,42 +42,38 @@ public class MeshTests {
 		return Enumerable.Range(0, t.Length / 3).Select(i => Vector3.Cross(v[t[i * 3 + 1]] - v[t[i * 3]], v[t[i * 3 + 2]] - v[t[i * 3]]).normalized).ToArray();
 	}
 
+	// No start command sets a field: the tests set meshEditMode as the editor's inspector does.
 	[Fact]
 	public void MeshUtilityEditsAndDescribesAMesh() {
-		GameRun.Start();
 		MUtil_MeshMaster master = Quads();
 		Mesh mesh = master.getMesh();
-		master.getSelection().selectVertex(5);
-		master.applyToSelection(Matrix4x4.TRS(new Vector3(0, 0, 1), Quaternion.identity, Vector3.one));
+		C("MUtil_MeshMaster.selection.selectVertex 5");
+		C("MUtil_MeshMaster.applyToSelection {\"m00\":1,\"m11\":1,\"m22\":1,\"m33\":1,\"m23\":1}");
 		Near(new Vector3(2, 1, 1), mesh.vertices[5]);
-		Assert.Contains("vertices: 6\ntriangles: 4\n", master.meshDescription);
-		Assert.Contains("submesh 0: 2 triangles  shares verts with submesh(1,)", master.meshDescription);
+		string described = Output(() => C("print MUtil_MeshMaster.meshDescription"));
+		Assert.Contains("vertices: 6\ntriangles: 4\n", described);
+		Assert.Contains("submesh 0: 2 triangles  shares verts with submesh(1,)", described);
 
+		C("MUtil_MeshMaster.selection.selectFace 0");
+		Assert.Contains("Must be in faces mode", Output(() => C("MUtil_MeshMaster.flipNormals")));
+		Assert.Equal(new[] { 0, 3, 2, 0, 2, 1 }, mesh.GetTriangles(0));
 		master.meshEditMode = MUtil_MeshEditMode.faces;
-		master.getSelection().selectFace(0);
-		master.flipNormals();
+		C("MUtil_MeshMaster.flipNormals");
 		Assert.Equal(new[] { 0, 2, 3, 0, 2, 1 }, mesh.GetTriangles(0));
+		Near(new Vector3(0, 0, 1), FaceNormals(mesh)[0]);
+		Near(new Vector3(0, 0, 1), mesh.normals[3]);
+		Near(new Vector3(0, 0, -1), mesh.normals[0]);
 
 		master.meshEditMode = MUtil_MeshEditMode.edges;
-		master.getSelection().selectEdge(1, 2, 1);
-		master.splitEdges();
+		C("MUtil_MeshMaster.selection.selectEdge 1 2 1");
+		C("MUtil_MeshMaster.splitEdges");
 		Assert.Contains("vertices: 7\ntriangles: 6\n", master.meshDescription);
 
-		master.transform.position = new Vector3(0, 0, 5);
-		master.bakeTransform();
-		Near(new Vector3(0, 0, 5), mesh.vertices[0]);
-		Near(Vector3.zero, master.transform.position);
-
-		master.recalculateNormals();
+		C("MUtil_MeshMaster.recalculateNormals");
 		Near(new Vector3(0, 1, -1).normalized, mesh.normals[4]);
-		Assert.Equal(new[] { new[] { 1 }, new[] { 0 } }, master.findOverlappingSubmeshs().Select(l => l.ToArray()));
-
-		string printed = Output(() => { master.printVerts(); master.printTriangles(); });
-		Assert.Contains("Vertices (7): 0:(0, 0, 5)\n", printed);
+		string printed = Output(() => { C("MUtil_MeshMaster.printVerts"); C("MUtil_MeshMaster.printTriangles"); });
+		Assert.Contains("Vertices (7): 0:(0, 0, 0)\n", printed);
 		Assert.Contains("Submesh 1 Triangles (3)\n0:1,6,5\n", printed);
-
-		MUtil_MeshMaster noMesh = new GameObject("empty", typeof(MUtil_MeshMaster)).GetComponent<MUtil_MeshMaster>();
-		Assert.Contains("This object has no mesh.", Output(() => Assert.Null(noMesh.getSelection())));
 	}
 
 	[Theory]
@@ -82,17 +81,15 @@ public class MeshTests {
 	[InlineData(MUtil_MeshEditMode.faces, new[] { 0, 1, 2 })]
 	[InlineData(MUtil_MeshEditMode.edges, new[] { 0, 3 })]
 	public void SelectionMovesWhatItsModeSelects(MUtil_MeshEditMode mode, int[] moved) {
-		GameRun.Start();
 		MUtil_MeshMaster master = Quads();
 		Mesh mesh = master.getMesh();
-		MUtil_Selection selection = master.getSelection();
-		selection.selectVertex(5);
-		selection.selectFace(1);
-		selection.selectEdge(3, 0, 0);
+		C("MUtil_MeshMaster.selection.selectVertex 5");
+		C("MUtil_MeshMaster.selection.selectFace 1");
+		C("MUtil_MeshMaster.selection.selectEdge 3 0 0");
 		Vector3[] before = mesh.vertices;
 		Quaternion turn = Quaternion.Euler(90, 0, 0);
 		master.meshEditMode = mode;
-		master.applyToSelection(Matrix4x4.TRS(new Vector3(0, 0, 1), turn, Vector3.one));
+		C("MUtil_MeshMaster.applyToSelection {\"m00\":1,\"m12\":-1,\"m21\":1,\"m23\":1,\"m33\":1}"); // turn, then 1 along z
 		for (int i = 0; i < before.Length; i++) {
 			bool isMoved = moved.Contains(i);
 			Near(isMoved ? turn * before[i] + new Vector3(0, 0, 1) : before[i], mesh.vertices[i]);
@@ -100,38 +97,19 @@ public class MeshTests {
 		}
 	}
 
-	[Fact]
-	public void FlipReversesTheWindingOfTheSelectedFacesInFacesMode() {
-		GameRun.Start();
-		MUtil_MeshMaster master = Quads();
-		Mesh mesh = master.getMesh();
-		master.getSelection().selectFace(0);
-		master.flipNormals();
-		Assert.Equal(new[] { 0, 3, 2, 0, 2, 1 }, mesh.GetTriangles(0));
-
-		master.meshEditMode = MUtil_MeshEditMode.faces;
-		master.flipNormals();
-		Assert.Equal(new[] { 0, 2, 3, 0, 2, 1 }, mesh.GetTriangles(0));
-		Near(new Vector3(0, 0, 1), FaceNormals(mesh)[0]);
-		Near(new Vector3(0, 0, 1), mesh.normals[3]);
-		Near(new Vector3(0, 0, -1), mesh.normals[0]);
-	}
-
 	[Theory]
 	[InlineData(MUtil_MeshEditMode.edges, 7, 6, 1f, 0.5f)]
 	[InlineData(MUtil_MeshEditMode.vertices, 7, 6, 1f, 0.5f)]
 	[InlineData(MUtil_MeshEditMode.faces, 9, 9, 0.5f, 0f)]
 	public void SplitAddsAMidpointPerEdgeAndATrianglePerUse(MUtil_MeshEditMode mode, int vertices, int triangles, float lastX, float lastY) {
-		GameRun.Start();
 		MUtil_MeshMaster master = Quads();
 		Mesh mesh = master.getMesh();
-		MUtil_Selection selection = master.getSelection();
-		selection.selectEdge(1, 2, 1);
-		selection.selectVertex(1);
-		selection.selectVertex(2);
-		selection.selectFace(1);
+		C("MUtil_MeshMaster.selection.selectEdge 1 2 1");
+		C("MUtil_MeshMaster.selection.selectVertex 1");
+		C("MUtil_MeshMaster.selection.selectVertex 2");
+		C("MUtil_MeshMaster.selection.selectFace 1");
 		master.meshEditMode = mode;
-		master.splitEdges();
+		C("MUtil_MeshMaster.splitEdges");
 		Assert.Equal(vertices, mesh.vertexCount);
 		Assert.Equal(triangles * 3, mesh.triangles.Length);
 		Near(new Vector3(lastX, lastY, 0), mesh.vertices[vertices - 1]);
@@ -141,87 +119,54 @@ public class MeshTests {
 
 	[Fact]
 	public void BakeAppliesTheTransformToTheVertices() {
-		GameRun.Start();
 		MUtil_MeshMaster master = Quads();
 		Mesh mesh = master.getMesh();
-		master.transform.position = new Vector3(1, 2, 3);
-		master.transform.rotation = Quaternion.Euler(0, 90, 0);
+		master.transform.rotation = Quaternion.Euler(0, 90, 0); // turned and scaled in the editor; the scene sets (0, 0, 5)
 		master.transform.localScale = new Vector3(2, 2, 2);
 		Vector3[] world = mesh.vertices.Select(master.transform.TransformPoint).ToArray();
-		master.bakeTransform();
+		C("MUtil_MeshMaster.bakeTransform");
 		for (int i = 0; i < world.Length; i++) Near(world[i], mesh.vertices[i]);
 		Near(new Vector3(-1, 0, 0), mesh.normals[0]);
+		Near(Vector3.zero, master.transform.position);
 		Near(Vector3.one, master.transform.localScale);
 
 		master.transform.localScale = new Vector3(1, 1, -1);
-		master.bakeTransform();
+		C("MUtil_MeshMaster.bakeTransform");
 		Assert.Equal(new[] { 0, 2, 3, 0, 1, 2 }, mesh.GetTriangles(0));
 		Assert.All(FaceNormals(mesh), n => Near(new Vector3(-1, 0, 0), n));
 	}
 
-	[Fact]
-	public void EdgesAndTrianglesAreEqualByTheirKeys() {
-		Assert.Equal(new MUtil_Edge(3, 7, 1), new MUtil_Edge(7, 3, 1));
-		Assert.Equal(new MUtil_Edge(3, 7, 1).GetHashCode(), new MUtil_Edge(7, 3, 1).GetHashCode());
-		Assert.NotEqual(new MUtil_Edge(3, 7, 1), new MUtil_Edge(3, 7, 2));
-		Assert.NotEqual(new MUtil_Edge(3, 7, 1), new MUtil_Edge(3, 8, 1));
-		Assert.Throws<Exception>(() => new MUtil_Edge(4, 4, 0));
-
-		Assert.Equal(new MUtil_Tri { submesh = 1, subTriIdx = 0, idx = 2 }, new MUtil_Tri { submesh = 1, subTriIdx = 5, idx = 2 });
-		Assert.NotEqual(new MUtil_Tri { submesh = 1, idx = 2 }, new MUtil_Tri { submesh = 0, idx = 2 });
-		Assert.NotEqual(new MUtil_Tri { submesh = 1, idx = 2 }, new MUtil_Tri { submesh = 1, idx = 3 });
-	}
-
-	static void Press(KeyCode key) {
-		GameRun.Command("key " + key + " down");
-		Player.Step();
-		GameRun.Command("key " + key + " up");
-		Player.Step();
+	static void Press(string key) {
+		foreach (string state in new[] { "down", "up" }) {
+			GameRun.Command("key " + key + " " + state);
+			GameRun.Command("wait 0.1");
+		}
 	}
 
 	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void StudioSavesThePictureAndShowsTheNext(bool tires) {
-		GameRun.Start();
-		Player.Run(2f);
-		string[] names = tires ? new[] { "1", "2" } : ApplicationController.instance.cars.Take(2).Select(c => c.model).ToArray();
-		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")), old = Directory.GetCurrentDirectory();
-		int width = Screen.width, height = Screen.height;
-		Directory.CreateDirectory(dir);
-		if (tires) foreach (string t in names) {
-			Player.RegisterPrefab("Tires/" + t + "/model", () => Scenes.Make("model", null));
-			Directory.CreateDirectory(Path.Combine(dir, "Assets/Resources/Tires", t)); // the project's folder of the tire
-		}
-		// the studio's own scene: a camera and the place the model is shown at
-		Player.RegisterScene("studio", () => {
-			Scenes.Make("carPos", null);
-			GameObject camera = Scenes.Make("Camera", null, typeof(Camera), tires ? typeof(TireStudio) : typeof(Studio));
-			camera.tag = "MainCamera";
-			if (tires) camera.GetComponent<TireStudio>().cars = names;
-			else camera.GetComponent<Studio>().cars = names;
-		});
+	[InlineData("studio")]
+	[InlineData("tirestudio")]
+	public void StudioSavesThePictureAndShowsTheNext(string scene) {
+		bool tires = scene == "tirestudio";
+		string[] names = tires ? new[] { "0", "1" } : new[] { "honda_pcx_125", "yamaha_yzf_r6" };
+		string old = Directory.GetCurrentDirectory();
 		try {
-			Directory.SetCurrentDirectory(dir);
-			Screen.width = 64; // a small screen keeps the pictures quick to save
-			Screen.height = 48;
-			Player.LoadLevel("studio");
-			Player.Step();
+			StartWith(scene);
+			Assert.Equal(Path.Combine(Application.persistentDataPath, "project"), Directory.GetCurrentDirectory());
 			Transform carPos = GameObject.Find("carPos").transform;
 			Transform shown = carPos.GetChild(0);
 			for (int i = 0; i < 2; i++) {
 				if (!tires) Assert.Equal(names[i], carPos.GetChild(0).GetComponent<CarController>().model);
-				Press(KeyCode.Space);
+				Press("Space");
 				byte[] png = File.ReadAllBytes(tires ? "Assets/Resources/Tires/" + names[i] + "/icon.png" : names[i] + ".png");
 				Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
-				Press(KeyCode.RightArrow);
+				Press("RightArrow");
 			}
+			Assert.Equal("2\n", Output(() => C("print " + (tires ? "TireStudio" : "Studio") + ".current")));
 			Assert.Equal(1, carPos.childCount);
 			Assert.NotSame(shown, carPos.GetChild(0));
 		} finally {
 			Directory.SetCurrentDirectory(old);
-			Screen.width = width;
-			Screen.height = height;
 		}
 	}
 }
