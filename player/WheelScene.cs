@@ -1,8 +1,9 @@
 // The bonus wheel of the main menu: MiniGameController, its panel (container) with the pin and the strip of prize
 // pieces on a Rigidbody2D, laid out from the prize table (MiniGameController.json): `count` pieces a prize, one
 // PieceWidth apart (totalLength = pieces x PieceWidth), the first three repeated after totalLength so that the
-// wrapped strip still has a piece under the pin. The pin and the pieces have BoxCollider2D (the pin a trigger), so
-// a piece passing the pin gets OnTriggerEnter2D. A piece's reveal face ("button" to view a won car or tire,
+// wrapped strip still has a piece under the pin; each piece shows its prize (MiniGamePiece.prepare, whose result
+// the saved scene holds). The pin and the pieces have BoxCollider2D (the pin a trigger), so a piece passing the
+// pin gets OnTriggerEnter2D. A piece's reveal face ("button" to view a won car or tire,
 // "iconClose", "youwinLabel") is hidden until the reveal shows it; its buttons run the piece's handlers. The wheel
 // is scaled as its screen-space canvas was: one unit is one screen pixel at the depth its swipe reads the mouse at
 // (1.247 in front of the menu camera, 60 degrees).
@@ -37,6 +38,12 @@ public static partial class Scenes {
 			MiniGamePieceData d = strip[i % strip.Count];
 			MiniGamePiece p = piece.GetComponent<MiniGamePiece>();
 			p.data = new MiniGamePieceData { type = d.type, amount = d.amount };
+			p.text = Make("text", piece.transform, typeof(Text)).GetComponent<Text>();
+			p.iconCoin = Make("iconCoin", piece.transform, typeof(Image)).GetComponent<Image>();
+			p.iconTicket = Make("iconTicket", piece.transform, typeof(Image)).GetComponent<Image>();
+			p.iconCar = Make("iconCar", piece.transform, typeof(Image)).GetComponent<Image>();
+			p.iconTire = Make("iconTire", piece.transform, typeof(Image)).GetComponent<Image>();
+			p.prepare();
 			p.youwinLabel = Closed("youwinLabel", piece.transform).AddComponent<Text>();
 			p.button = Closed("button", piece.transform).AddComponent<Image>();
 			p.button.gameObject.AddComponent<Button>().onClick.AddListener(p.buttonViewITEMClicked);
