@@ -24,13 +24,14 @@ public static class Program {
 		return 0;
 	}
 
-	/// <summary>Runs one command: wait, print, axis, tilt, key, mouse, touch, click, pause, connection, or Type.method [args].</summary>
+	/// <summary>Runs one command: wait, print, set, axis, tilt, key, mouse, touch, click, pause, connection, or Type.method [args].</summary>
 	public static void Run(string line) {
 		string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0 || words[0].StartsWith("#")) return;
 		switch (words[0]) {
 			case "wait": Player.Run(Number(words[1])); return;
 			case "print": Console.WriteLine(Format(Resolve(words[1]))); return;
+			case "set": Set(words[1], string.Join(" ", words.Skip(2))); return;
 			case "axis": Input.SetAxis(words[1], Number(words[2])); return;
 			case "tilt": Input.acceleration = new Vector3(Number(words[1]), Number(words[2]), Number(words[3])); return;
 			case "pause":
@@ -55,11 +56,7 @@ public static class Program {
 				return;
 		}
 		int dot = words[0].LastIndexOf('.');
-		string path = words[0].Substring(0, dot);
-		int index = Index(path, out string typeName);
-		Type type = typeof(ApplicationController).Assembly.GetType(typeName);
-		object owner = type == null ? Resolve(path) ?? throw new NullReferenceException(path + " is null") : null;
-		type = FindType((owner?.GetType() ?? type).FullName);
+		Type type = Owner(words[0].Substring(0, dot), out object owner, out int index);
 		string name = words[0].Substring(dot + 1);
 		string[] args = words.Skip(1).ToArray();
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
@@ -70,6 +67,22 @@ public static class Program {
 		object target = method.IsStatic ? null : owner ?? Instance(type, index);
 		object result = method.Invoke(target, values);
 		if (result is IEnumerator routine) ((MonoBehaviour)(owner ?? Instance(type, index))).StartCoroutine(routine);
+	}
+
+	/// <summary>What the inspector does: sets a public field of the scene's instance of a game type (or of a member path's object).</summary>
+	static void Set(string path, string value) {
+		int dot = path.LastIndexOf('.');
+		Type type = Owner(path.Substring(0, dot), out object owner, out int index);
+		FieldInfo field = type.GetField(path.Substring(dot + 1), BindingFlags.Public | BindingFlags.Instance) ?? throw new ArgumentException("no field " + path);
+		field.SetValue(owner ?? Instance(type, index), Parse(value, field.FieldType));
+	}
+
+	/// <summary>A game type, or a member path's object (owner) and its game type.</summary>
+	static Type Owner(string path, out object owner, out int index) {
+		index = Index(path, out string typeName);
+		Type type = typeof(ApplicationController).Assembly.GetType(typeName);
+		owner = type == null ? Resolve(path) ?? throw new NullReferenceException(path + " is null") : null;
+		return FindType((owner?.GetType() ?? type).FullName);
 	}
 
 	/// <summary>"Type#2" is the second instance of Type in the scene; "Type" the first.</summary>

@@ -42,7 +42,6 @@ public class MeshTests {
 		return Enumerable.Range(0, t.Length / 3).Select(i => Vector3.Cross(v[t[i * 3 + 1]] - v[t[i * 3]], v[t[i * 3 + 2]] - v[t[i * 3]]).normalized).ToArray();
 	}
 
-	// No start command sets a field: the tests set meshEditMode as the editor's inspector does.
 	[Fact]
 	public void MeshUtilityEditsAndDescribesAMesh() {
 		MUtil_MeshMaster master = Quads();
@@ -57,14 +56,14 @@ public class MeshTests {
 		C("MUtil_MeshMaster.selection.selectFace 0");
 		Assert.Contains("Must be in faces mode", Output(() => C("MUtil_MeshMaster.flipNormals")));
 		Assert.Equal(new[] { 0, 3, 2, 0, 2, 1 }, mesh.GetTriangles(0));
-		master.meshEditMode = MUtil_MeshEditMode.faces;
+		C("set MUtil_MeshMaster.meshEditMode faces");
 		C("MUtil_MeshMaster.flipNormals");
 		Assert.Equal(new[] { 0, 2, 3, 0, 2, 1 }, mesh.GetTriangles(0));
 		Near(new Vector3(0, 0, 1), FaceNormals(mesh)[0]);
 		Near(new Vector3(0, 0, 1), mesh.normals[3]);
 		Near(new Vector3(0, 0, -1), mesh.normals[0]);
 
-		master.meshEditMode = MUtil_MeshEditMode.edges;
+		C("set MUtil_MeshMaster.meshEditMode edges");
 		C("MUtil_MeshMaster.selection.selectEdge 1 2 1");
 		C("MUtil_MeshMaster.splitEdges");
 		Assert.Contains("vertices: 7\ntriangles: 6\n", master.meshDescription);
@@ -88,7 +87,7 @@ public class MeshTests {
 		C("MUtil_MeshMaster.selection.selectEdge 3 0 0");
 		Vector3[] before = mesh.vertices;
 		Quaternion turn = Quaternion.Euler(90, 0, 0);
-		master.meshEditMode = mode;
+		C("set MUtil_MeshMaster.meshEditMode " + mode);
 		C("MUtil_MeshMaster.applyToSelection {\"m00\":1,\"m12\":-1,\"m21\":1,\"m23\":1,\"m33\":1}"); // turn, then 1 along z
 		for (int i = 0; i < before.Length; i++) {
 			bool isMoved = moved.Contains(i);
@@ -108,7 +107,7 @@ public class MeshTests {
 		C("MUtil_MeshMaster.selection.selectVertex 1");
 		C("MUtil_MeshMaster.selection.selectVertex 2");
 		C("MUtil_MeshMaster.selection.selectFace 1");
-		master.meshEditMode = mode;
+		C("set MUtil_MeshMaster.meshEditMode " + mode);
 		C("MUtil_MeshMaster.splitEdges");
 		Assert.Equal(vertices, mesh.vertexCount);
 		Assert.Equal(triangles * 3, mesh.triangles.Length);
