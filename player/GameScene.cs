@@ -37,6 +37,8 @@ public static partial class Scenes {
 			mapping.rootGO = Make(mapping.id, input.transform);
 			mapping.nitroFGGO = Make("nitroFG", mapping.rootGO.transform, typeof(Image));
 		}
+		input.exitButtonGO = Closed("exitButtonGO", input.transform);
+		input.exitButtonConfirmationGO = Closed("exitButtonConfirmationGO", input.transform);
 		GameController game = Part<GameController>(null);
 		game.finishLinePrefab = Resources.Load<GameObject>("General/FinishLine");
 		game.waitingOpponentGO = Closed("waitingOpponentGO", canvas);
@@ -65,7 +67,9 @@ public static partial class Scenes {
 
 		FreeModeSettingsController freeMode = Part<FreeModeSettingsController>(canvas);
 		freeMode.container = Closed("container", freeMode.transform);
-		Part<MultiplayerUIController>(canvas);
+		MultiplayerUIController multiplayer = Part<MultiplayerUIController>(canvas);
+		multiplayer.multiplayerContainer = Closed("multiplayerContainer", multiplayer.transform);
+		multiplayer.endingSelfNewHighScore = Closed("endingSelfNewHighScore", multiplayer.transform);
 		TutorialController tutorial = Part<TutorialController>(canvas);
 		tutorial.container = Closed("container", tutorial.transform);
 		tutorial.controlsGO = Closed("controlsGO", tutorial.container.transform);
