@@ -104,41 +104,40 @@ public class MultiplayerTests {
 	}
 
 	[Fact]
-	public void ARecordedRaceIsSavedAndRacedByAnotherPlayerThenARematchAndLeavingEarly() {
+	public void TheRecordedRaceFinishesAndIsRematchedThenTheSavedRaceIsRacedByAnotherPlayer() {
 		EnterRooms();
 		string server = Environment.GetEnvironmentVariable("GAME_SERVER_PATH");
 		int coins = DataController.instance.coins;
 		RaceInVillage();
-		// The house racer is slow: the first player wins the bet, a win and a best time for 2 km.
-		Assert.Equal((coins + 500, 1), (DataController.instance.coins, DataController.instance.wins));
+		// The house racer's recorded race finishes at 38.8 s, a little ahead of this one: its time is shown.
+		Assert.Equal((coins, 0), (DataController.instance.coins, DataController.instance.wins));
+		Assert.Equal("00:38:83", GameController.instance.multiplayerUIController.endingOpponentTime.text);
 		Assert.Equal(GameController.multiplayerSelfFinishTime, DataController.instance.getHighScoreForDistance(2));
 		JToken race = Races().Single();
-		Assert.Equal(("1", "0", "1", "1"), ((string)race["room_id"], (string)race["is_P1"], (string)race["did_win"], (string)race["did_finish"]));
+		Assert.Equal(("1", "1", "0", "1"), ((string)race["room_id"], (string)race["is_P1"], (string)race["did_win"], (string)race["did_finish"]));
 		byte[] positions = Convert.FromBase64String((string)race["car_positions"]), events = Convert.FromBase64String((string)race["ingame_data"]);
 		Assert.Equal(0, positions.Length % 20);
 		Assert.Equal(IngameData.FINISH, events.Where((b, i) => i % IngameData.LENGTH == 0).Last());
 		string name = DataController.instance.username;
 
+		// A rematch once the opponent is in: answered after 2 to 5 s, the bet taken, the same opponent again.
+		Commands("InputController.restartClicked", "wait 5.5");
+		Assert.Equal((coins - 500, "game"), (DataController.instance.coins, Application.loadedLevelName));
+		Assert.True(GameController.multiplayerGameTime < 5f);
+		Assert.Equal("Ghost", MultiplayerConnection.GameData.Opponent.Name);
+		Commands("InputController.homeClicked", "wait 2");
+		Assert.Equal(("mainmenu", MenuState.ROOMSELECT), (Application.loadedLevelName, MenuController.menuState));
+		race = Races().Last();
+		Assert.Equal((2, "0", "0"), (Races().Count, (string)race["did_finish"], (string)race["did_win"]));
+		Assert.NotEmpty((string)race["car_positions"]);
+
 		EnterRooms(server);
 		coins = DataController.instance.coins;
 		RaceInVillage();
 		GameData game = MultiplayerConnection.GameData;
-		Assert.Equal((name, true, 1234), (game.Opponent.Name, game.IsPlayer1, game.Seed));
+		Assert.Equal((name, false, 1234), (game.Opponent.Name, game.IsPlayer1, game.Seed));
 		Assert.True(GameController.opponentController.getPosition().z > 1000f);
 		Assert.Equal(coins + 500 * DataController.instance.wins, DataController.instance.coins);
-
-		while (GameController.multiplayerOpponentFinishTime == 0) Player.Run(0.5f);
-		// A rematch once the opponent is in: answered after 2 to 5 s, the bet taken, the same opponent again.
-		coins = DataController.instance.coins;
-		Commands("InputController.restartClicked", "wait 5.5");
-		Assert.Equal((coins - 500, "game"), (DataController.instance.coins, Application.loadedLevelName));
-		Assert.True(GameController.multiplayerGameTime < 5f);
-		Assert.Equal(name, MultiplayerConnection.GameData.Opponent.Name);
-		Commands("InputController.homeClicked", "wait 2");
-		Assert.Equal(("mainmenu", MenuState.ROOMSELECT), (Application.loadedLevelName, MenuController.menuState));
-		race = Races().Last();
-		Assert.Equal((3, "0", "0"), (Races().Count, (string)race["did_finish"], (string)race["did_win"]));
-		Assert.NotEmpty((string)race["car_positions"]);
 	}
 
 	[Theory]
