@@ -11,10 +11,7 @@ public static class Program {
 	public static int Main(string[] args) {
 		Scenes.Register();
 		Player.LoadLevel("loader");
-		if (args.Length > 0) {
-			while (Application.loadedLevelName == "loader") Player.Step();
-			Player.LoadLevel(args[0]);
-		}
+		if (args.Length > 0) LoadAfterLoader(args[0]);
 		string line;
 		while (!Player.quitRequested && (line = Console.ReadLine()) != null) {
 			try { Run(line.Trim()); }
@@ -22,6 +19,12 @@ public static class Program {
 		}
 		PlayerPrefs.Save();
 		return 0;
+	}
+
+	/// <summary>The start's scene argument: the loader runs until it has loaded the menu, then that scene loads.</summary>
+	public static void LoadAfterLoader(string scene) {
+		while (Application.loadedLevelName == "loader") Player.Step();
+		Player.LoadLevel(scene);
 	}
 
 	/// <summary>Runs one command: wait, print, set, axis, tilt, key, mouse, touch, click, pause, connection, or Type.method [args].</summary>
@@ -88,9 +91,9 @@ public static class Program {
 	/// <summary>"Type#2" is the second instance of Type in the scene; "Type" the first.</summary>
 	static int Index(string word, out string name) {
 		int hash = word.IndexOf('#');
-		bool numbered = hash >= 0 && int.TryParse(word.Substring(hash + 1), out int n);
-		name = numbered ? word.Substring(0, hash) : word;
-		return numbered ? int.Parse(word.Substring(hash + 1)) : 1;
+		if (hash >= 0 && int.TryParse(word.Substring(hash + 1), out int n)) { name = word.Substring(0, hash); return n; }
+		name = word;
+		return 1;
 	}
 
 	/// <summary>A tap on the active button that says the label (or is named so; NAME#N the N-th so named): its onClick runs.</summary>

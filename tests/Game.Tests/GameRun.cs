@@ -51,4 +51,13 @@ public static class GameRun {
 
 	/// <summary>Runs a start command, as a line of standard input.</summary>
 	public static void Command(string line) { Program.Run(line); }
+
+	/// <summary>What the game and the start print while the action runs.</summary>
+	public static string Output(Action action) {
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		try { action(); } finally { Console.SetOut(console); }
+		return output.ToString();
+	}
 }

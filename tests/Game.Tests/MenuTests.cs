@@ -40,14 +40,6 @@ public class MenuTests {
 		Player.Run(0.2f);
 	}
 
-	static string Logged(Action action) {
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try { action(); } finally { Console.SetOut(console); }
-		return log.ToString();
-	}
-
 	/// <summary>Another device's first sync, posting what its game posts.</summary>
 	static void Sync(string referrer) {
 		WWWForm form = new WWWForm();
@@ -138,7 +130,7 @@ public class MenuTests {
 		Assert.Equal(new[] { true, true, false }, exit.exitAppsUI.Select(slot => slot.container.activeSelf));
 		Assert.Equal(new[] { "Truck Parking 3D", "Bike Stunts" }, exit.exitAppsUI.Take(2).Select(slot => slot.name.text));
 		Assert.NotNull(exit.exitAppsUI[1].icon.texture);
-		Assert.Contains("OpenURL: market://details?id=example.bikestunts", Logged(exit.exitAppsUI[1].button.onClick.Invoke));
+		Assert.Contains("OpenURL: market://details?id=example.bikestunts", GameRun.Output(exit.exitAppsUI[1].button.onClick.Invoke));
 
 		BillboardController billboard = UnityEngine.Object.FindObjectOfType<BillboardController>();
 		Assert.True(billboard.billboard.activeSelf && billboard.boxCollider.enabled);
@@ -147,9 +139,9 @@ public class MenuTests {
 		Camera camera = GarageCameraController.instance.GetComponent<Camera>();
 		camera.tag = "MainCamera";
 		camera.transform.eulerAngles = new Vector3(0f, 180f, 0f);
-		Assert.Contains("OpenURL: market://details?id=example.truckparking", Logged(() => GameRun.Command("BillboardController.OnMouseDown")));
+		Assert.Contains("OpenURL: market://details?id=example.truckparking", GameRun.Output(() => GameRun.Command("BillboardController.OnMouseDown")));
 		camera.transform.eulerAngles = Vector3.zero;
-		Assert.DoesNotContain("OpenURL", Logged(() => GameRun.Command("BillboardController.OnMouseDown")));
+		Assert.DoesNotContain("OpenURL", GameRun.Output(() => GameRun.Command("BillboardController.OnMouseDown")));
 
 		GameRun.Command("ExitController.buttonCancelClicked");
 		Assert.False(ExitController.isOpen);
@@ -202,7 +194,7 @@ public class MenuTests {
 	[Fact]
 	public void SocialButtonsAskForSignInAndQuestRewardsPayOut() {
 		DataController data = Menu();
-		Assert.Contains("PGS: sign-in failed", Logged(() => GameRun.Command("MenuController.buttonQuestsClicked")));
+		Assert.Contains("PGS: sign-in failed", GameRun.Output(() => GameRun.Command("MenuController.buttonQuestsClicked")));
 		Assert.InRange(data.featureUsageQuests, Utilities.currentTimestamp - 5, Utilities.currentTimestamp);
 
 		int coins = data.coins, tickets = data.tickets;
@@ -336,7 +328,7 @@ public class MenuTests {
 		string link = "https://racing-api.example/invite?referrer=" + data.user_id;
 		Assert.Equal(link, invite.linkText.text);
 		Assert.True(invite.keyOn.All(key => key.fillAmount == 0f));
-		Assert.Contains("Sharing: WhatsApp Come and race me in Moto Racing! " + link, Logged(() => GameRun.Command("InviteController.buttonWhatsappClicked")));
+		Assert.Contains("Sharing: WhatsApp Come and race me in Moto Racing! " + link, GameRun.Output(() => GameRun.Command("InviteController.buttonWhatsappClicked")));
 		GameRun.Command("InviteController.buttonCopyClicked");
 		Assert.Equal(link, General.getClipboard());
 		Assert.False(InviteController.isOpen);
@@ -471,17 +463,17 @@ public class MenuTests {
 	[Fact]
 	public void AdsWaitForAdFreeOffFivePlaysAndTheInterval() {
 		DataController data = Menu();
-		Assert.Equal("", Logged(() => {
+		Assert.Equal("", GameRun.Output(() => {
 			ApplicationController.displayInterstitial();
 			ApplicationController.cacheInterstitial();
 			ApplicationController.displayBanner();
 		}));
 		data.adFree = false;
 		data.gamePlayCount = 4;
-		Assert.DoesNotContain("Interstitial", Logged(ApplicationController.displayInterstitial));
+		Assert.DoesNotContain("Interstitial", GameRun.Output(ApplicationController.displayInterstitial));
 		data.gamePlayCount = 5;
-		Assert.Contains("Analytics: event AD / Interstitial / FAILED", Logged(ApplicationController.displayInterstitial));
-		Assert.Contains("Mediation: banner", Logged(ApplicationController.displayBanner));
+		Assert.Contains("Analytics: event AD / Interstitial / FAILED", GameRun.Output(ApplicationController.displayInterstitial));
+		Assert.Contains("Mediation: banner", GameRun.Output(ApplicationController.displayBanner));
 
 		Assert.Equal(180, ApplicationController.instance.syncedData.interstitialsMinInterval);
 		int now = Utilities.currentTimestamp;

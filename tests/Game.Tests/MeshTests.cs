@@ -5,11 +5,10 @@ using UnityEngine;
 using Xunit;
 
 public class MeshTests {
-	/// <summary>The start with a scene argument: the loader until it has loaded the menu, then that scene.</summary>
+	/// <summary>The start with a scene argument.</summary>
 	static void StartWith(string scene) {
 		GameRun.Start();
-		while (Application.loadedLevelName == "loader") Player.Step();
-		Player.LoadLevel(scene);
+		Program.LoadAfterLoader(scene);
 		Player.Step();
 	}
 
@@ -27,14 +26,6 @@ public class MeshTests {
 
 	static void Near(Vector3 expected, Vector3 actual) { Assert.True(expected == actual, expected + " != " + actual); }
 
-	static string Output(Action action) {
-		TextWriter old = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try { action(); } finally { Console.SetOut(old); }
-		return output.ToString();
-	}
-
 	/// <summary>Each face's normal from its winding.</summary>
 	static Vector3[] FaceNormals(Mesh mesh) {
 		Vector3[] v = mesh.vertices;
@@ -49,12 +40,12 @@ public class MeshTests {
 		C("MUtil_MeshMaster.selection.selectVertex 5");
 		C("MUtil_MeshMaster.applyToSelection {\"m00\":1,\"m11\":1,\"m22\":1,\"m33\":1,\"m23\":1}");
 		Near(new Vector3(2, 1, 1), mesh.vertices[5]);
-		string described = Output(() => C("print MUtil_MeshMaster.meshDescription"));
+		string described = GameRun.Output(() => C("print MUtil_MeshMaster.meshDescription"));
 		Assert.Contains("vertices: 6\ntriangles: 4\n", described);
 		Assert.Contains("submesh 0: 2 triangles  shares verts with submesh(1,)", described);
 
 		C("MUtil_MeshMaster.selection.selectFace 0");
-		Assert.Contains("Must be in faces mode", Output(() => C("MUtil_MeshMaster.flipNormals")));
+		Assert.Contains("Must be in faces mode", GameRun.Output(() => C("MUtil_MeshMaster.flipNormals")));
 		Assert.Equal(new[] { 0, 3, 2, 0, 2, 1 }, mesh.GetTriangles(0));
 		C("set MUtil_MeshMaster.meshEditMode faces");
 		C("MUtil_MeshMaster.flipNormals");
@@ -70,7 +61,7 @@ public class MeshTests {
 
 		C("MUtil_MeshMaster.recalculateNormals");
 		Near(new Vector3(0, 1, -1).normalized, mesh.normals[4]);
-		string printed = Output(() => { C("MUtil_MeshMaster.printVerts"); C("MUtil_MeshMaster.printTriangles"); });
+		string printed = GameRun.Output(() => { C("MUtil_MeshMaster.printVerts"); C("MUtil_MeshMaster.printTriangles"); });
 		Assert.Contains("Vertices (7): 0:(0, 0, 0)\n", printed);
 		Assert.Contains("Submesh 1 Triangles (3)\n0:1,6,5\n", printed);
 	}
@@ -161,7 +152,7 @@ public class MeshTests {
 				Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
 				Press("RightArrow");
 			}
-			Assert.Equal("2\n", Output(() => C("print " + (tires ? "TireStudio" : "Studio") + ".current")));
+			Assert.Equal("2\n", GameRun.Output(() => C("print " + (tires ? "TireStudio" : "Studio") + ".current")));
 			Assert.Equal(1, carPos.childCount);
 			Assert.NotSame(shown, carPos.GetChild(0));
 		} finally {
