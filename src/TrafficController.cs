@@ -33,8 +33,6 @@ public class TrafficController : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		
-		carController = GameController.carController;
-		
 		if(ApplicationController.gameType != GameType.FREE_RIDE){
 			StartCoroutine("increaseMaxAICount")	;
 		}
@@ -54,6 +52,8 @@ public class TrafficController : MonoBehaviour {
 	}
 	
 	public void resetTraffic(){
+		
+		carController = GameController.carController;
 		
 		if(ApplicationController.gameType == GameType.FREE_RIDE){
 			minSpeed = carController.cachedCarData.upgradedMaxSpeed * (GameController.instance.freeModeSpeed*0.4f + 0.6f) - 50f;

@@ -23,9 +23,9 @@ public class MultiplayerTests {
 			"MenuController.buttonGarageBackClicked", "wait 1", "MenuController.buttonPlaynowClicked true", "wait 1", "GarageController.buttonNextClicked");
 	}
 
-	/// <summary>Finds an opponent in the village room and races it with the gas held until the race is over.</summary>
-	static void RaceInVillage() {
-		Room("village");
+	/// <summary>Finds an opponent in the room and races it with the gas held until the race is over.</summary>
+	static void RaceIn(string level = "village") {
+		Room(level);
 		Commands("MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 10", "InputController.gasPressed");
 		for (int i = 0; i < 100 && GameController.gameStatus != GameStatus.GAMEOVER; i++) Player.Run(1f);
 		Player.Run(1.5f);
@@ -85,22 +85,35 @@ public class MultiplayerTests {
 		Assert.Equal((19999, false), (DataController.instance.coins, DataController.instance.isLevelUnlocked("winter")));
 		Commands("StoreController.hide");
 
-		// Nobody raced in the desert yet: the harmless mistake.
+		// A search the server does not answer: the server error, the opponent choice open again.
 		Room("desert");
 		MultiPlayerMatchingController matching = MultiPlayerMatchingController.instance;
 		Assert.Equal((MenuState.MATCHING, "Desert"), (MenuController.menuState, matching.RoomText.text));
-		Commands("MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.5");
+		Commands("connection off", "MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.5");
 		Assert.Equal(ScriptLocalization.multiplayer_servererror, PopupController.instance.messageLabel.text);
 		Assert.True(matching.OpponentTypeGO.activeSelf);
 
-		Commands("MultiPlayerMatchingController.ButtonBackClicked");
-		Room("village");
-		Commands("MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.1");
+		Commands("click OK", "connection on", "MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.1");
 		Assert.Equal(("Ghost", "0"), (matching.OpponenentName.text, matching.OpponenentWins.text));
 		Assert.NotNull(MultiplayerConnection.SelfCarPicture);
 		Assert.NotNull(MultiplayerConnection.OpponentCarTopPicture);
 		Commands("wait 3.3");
-		Assert.Equal(("500", "game"), (matching.SafeCoinText.text, Application.loadedLevelName));
+		Assert.Equal(("1,000", "game"), (matching.SafeCoinText.text, Application.loadedLevelName));
+	}
+
+	[Fact]
+	public void EveryRoomHasARecordedRaceToItsDistance() {
+		EnterRooms();
+		foreach (var room in ApplicationController.instance.syncedData.gameTypes.Skip(1)) {
+			Room(room.Level);
+			Player.Run(0.5f);
+			PopupYes();
+			RaceIn(room.Level);
+			Assert.Equal((room.RoomID, GameStatus.GAMEOVER), (MultiplayerConnection.GameData.RoomID, GameController.gameStatus));
+			Assert.True(GameController.multiplayerSelfFinishTime > 0f && GameController.multiplayerOpponentFinishTime > 0f);
+			Assert.NotEqual("", GameController.instance.multiplayerUIController.endingOpponentTime.text);
+			Commands("InputController.homeClicked", "wait 2");
+		}
 	}
 
 	[Fact]
@@ -108,7 +121,7 @@ public class MultiplayerTests {
 		EnterRooms();
 		string server = Environment.GetEnvironmentVariable("GAME_SERVER_PATH");
 		int coins = DataController.instance.coins;
-		RaceInVillage();
+		RaceIn();
 		// The house racer's recorded race finishes at 38.8 s, a little ahead of this one: its time is shown.
 		Assert.Equal((coins, 0), (DataController.instance.coins, DataController.instance.wins));
 		Assert.Equal("00:38:83", GameController.instance.multiplayerUIController.endingOpponentTime.text);
@@ -133,7 +146,7 @@ public class MultiplayerTests {
 
 		EnterRooms(server);
 		coins = DataController.instance.coins;
-		RaceInVillage();
+		RaceIn();
 		GameData game = MultiplayerConnection.GameData;
 		Assert.Equal((name, false, 1234), (game.Opponent.Name, game.IsPlayer1, game.Seed));
 		Assert.True(GameController.opponentController.getPosition().z > 1000f);
