@@ -49,8 +49,8 @@ public static class GameRun {
 		return v;
 	}
 
-	/// <summary>Runs a start command, as a line of standard input.</summary>
-	public static void Command(string line) { Program.Run(line); }
+	/// <summary>Runs start commands, as lines of standard input.</summary>
+	public static void Command(params string[] lines) { foreach (string line in lines) Program.Run(line); }
 
 	/// <summary>What the game and the start print while the action runs.</summary>
 	public static string Output(Action action) {

@@ -13,20 +13,19 @@ public class MultiplayerTests {
 	static void Room(string level) { Tap(Player.FindAll(typeof(Room)).Cast<Room>().First(r => r.GameType.Level == level)); }
 	static void SetCoins(int n) { DataController.instance.removeCoins(DataController.instance.coins - n, DataController.CoinTransactionType.MULTIPLAYERBET); }
 	static JArray Races() { return (JArray)JObject.Parse(File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_PATH"), "server.json")))["races"]; }
-	static void Commands(params string[] lines) { foreach (string line in lines) GameRun.Command(line); }
 
 	/// <summary>A player on empty prefs (sharing a server folder when given) buys a second car and enters the rooms.</summary>
 	static void EnterRooms(string server = null) {
 		GameRun.Start();
 		if (server != null) Environment.SetEnvironmentVariable("GAME_SERVER_PATH", server);
-		Commands("wait 3", "MenuController.buttonPlaynowClicked false", "wait 1", "GarageController.buttonNextCarClicked", "GarageController.buttonBuyClicked",
+		GameRun.Command("wait 3", "MenuController.buttonPlaynowClicked false", "wait 1", "GarageController.buttonNextCarClicked", "GarageController.buttonBuyClicked",
 			"MenuController.buttonGarageBackClicked", "wait 1", "MenuController.buttonPlaynowClicked true", "wait 1", "GarageController.buttonNextClicked");
 	}
 
 	/// <summary>Finds an opponent in the room and races it with the gas held until the race is over.</summary>
 	static void RaceIn(string level = "village") {
 		Room(level);
-		Commands("MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 10", "InputController.gasPressed");
+		GameRun.Command("MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 10", "InputController.gasPressed");
 		for (int i = 0; i < 100 && GameController.gameStatus != GameStatus.GAMEOVER; i++) Player.Run(1f);
 		Player.Run(1.5f);
 	}
@@ -61,12 +60,12 @@ public class MultiplayerTests {
 	[Fact]
 	public void EnteringUnlocksAndPicksARoomThenFindsAnOpponent() {
 		GameRun.Start();
-		Commands("wait 3", "MenuController.buttonPlaynowClicked true", "wait 0.5");
+		GameRun.Command("wait 3", "MenuController.buttonPlaynowClicked true", "wait 0.5");
 		Assert.Equal(ScriptLocalization.multiplayercarlimit.Replace("%1", "2"), PopupController.instance.messageLabel.text);
-		Commands("MenuController.buttonPlaynowClicked false", "wait 1", "GarageController.buttonNextCarClicked", "GarageController.buttonBuyClicked",
+		GameRun.Command("MenuController.buttonPlaynowClicked false", "wait 1", "GarageController.buttonNextCarClicked", "GarageController.buttonBuyClicked",
 			"MenuController.buttonGarageBackClicked", "wait 1");
 		int coins = DataController.instance.coins;
-		Commands("MenuController.buttonPlaynowClicked true", "wait 1", "GarageController.buttonNextClicked");
+		GameRun.Command("MenuController.buttonPlaynowClicked true", "wait 1", "GarageController.buttonNextClicked");
 		Assert.Equal((MenuState.ROOMSELECT, coins + 1500), (MenuController.menuState, DataController.instance.coins));
 		Assert.Equal("vespa_gts_300", MultiplayerConnection.CarData.CarModel);
 
@@ -83,21 +82,21 @@ public class MultiplayerTests {
 		PopupYes();
 		Assert.True(StoreController.isOpen);
 		Assert.Equal((19999, false), (DataController.instance.coins, DataController.instance.isLevelUnlocked("winter")));
-		Commands("StoreController.hide");
+		GameRun.Command("StoreController.hide");
 
 		// A search the server does not answer: the server error, the opponent choice open again.
 		Room("desert");
 		MultiPlayerMatchingController matching = MultiPlayerMatchingController.instance;
 		Assert.Equal((MenuState.MATCHING, "Desert"), (MenuController.menuState, matching.RoomText.text));
-		Commands("connection off", "MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.5");
+		GameRun.Command("connection off", "MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.5");
 		Assert.Equal(ScriptLocalization.multiplayer_servererror, PopupController.instance.messageLabel.text);
 		Assert.True(matching.OpponentTypeGO.activeSelf);
 
-		Commands("click OK", "connection on", "MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.1");
+		GameRun.Command("click OK", "connection on", "MultiPlayerMatchingController.ButtonRandomOpponentClicked", "wait 5.1");
 		Assert.Equal(("Ghost", "0"), (matching.OpponenentName.text, matching.OpponenentWins.text));
 		Assert.NotNull(MultiplayerConnection.SelfCarPicture);
 		Assert.NotNull(MultiplayerConnection.OpponentCarTopPicture);
-		Commands("wait 3.3");
+		GameRun.Command("wait 3.3");
 		Assert.Equal(("1,000", "game"), (matching.SafeCoinText.text, Application.loadedLevelName));
 	}
 
@@ -112,7 +111,7 @@ public class MultiplayerTests {
 			Assert.Equal((room.RoomID, GameStatus.GAMEOVER), (MultiplayerConnection.GameData.RoomID, GameController.gameStatus));
 			Assert.True(GameController.multiplayerSelfFinishTime > 0f && GameController.multiplayerOpponentFinishTime > 0f);
 			Assert.NotEqual("", GameController.instance.multiplayerUIController.endingOpponentTime.text);
-			Commands("InputController.homeClicked", "wait 2");
+			GameRun.Command("InputController.homeClicked", "wait 2");
 		}
 	}
 
@@ -134,11 +133,11 @@ public class MultiplayerTests {
 		string name = DataController.instance.username;
 
 		// A rematch once the opponent is in: answered after 2 to 5 s, the bet taken, the same opponent again.
-		Commands("InputController.restartClicked", "wait 5.5");
+		GameRun.Command("InputController.restartClicked", "wait 5.5");
 		Assert.Equal((coins - 500, "game"), (DataController.instance.coins, Application.loadedLevelName));
 		Assert.True(GameController.multiplayerGameTime < 5f);
 		Assert.Equal("Ghost", MultiplayerConnection.GameData.Opponent.Name);
-		Commands("InputController.homeClicked", "wait 2");
+		GameRun.Command("InputController.homeClicked", "wait 2");
 		Assert.Equal(("mainmenu", MenuState.ROOMSELECT), (Application.loadedLevelName, MenuController.menuState));
 		race = Races().Last();
 		Assert.Equal((2, "0", "0"), (Races().Count, (string)race["did_finish"], (string)race["did_win"]));
@@ -174,11 +173,11 @@ public class MultiplayerTests {
 		RaceAgainst(new[] { 0f, 0f, 1f, 2500f }, new IngameDataFinished(1f));
 		Finish();
 		SetCoins(499);
-		Commands("InputController.restartClicked", "wait 0.5");
+		GameRun.Command("InputController.restartClicked", "wait 0.5");
 		Assert.Equal((ScriptLocalization.notenoughcoinsforroom, 499), (PopupController.instance.messageLabel.text, DataController.instance.coins));
-		Commands("PopupController.hide");
+		GameRun.Command("PopupController.hide");
 		SetCoins(500);
-		Commands("InputController.restartClicked", "wait 5.5");
+		GameRun.Command("InputController.restartClicked", "wait 5.5");
 		Assert.Equal((0, "game"), (DataController.instance.coins, Application.loadedLevelName));
 		Assert.True(GameController.multiplayerGameTime < 5f);
 
@@ -186,7 +185,7 @@ public class MultiplayerTests {
 		SetCoins(600);
 		Player.Run(2f);
 		Finish();
-		Commands("wait 10.5", "InputController.restartClicked", "wait 0.5");
+		GameRun.Command("wait 10.5", "InputController.restartClicked", "wait 0.5");
 		Assert.Equal((ScriptLocalization.opponentrejected, 600), (PopupController.instance.messageLabel.text, DataController.instance.coins));
 	}
 
@@ -194,20 +193,20 @@ public class MultiplayerTests {
 	public void AwayMoreThanThreeSecondsEndsTheRace() {
 		RaceAgainst(new[] { 0f, 0f, 100f, 10f });
 		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
-		Commands("pause 2.9", "wait 0.5");
+		GameRun.Command("pause 2.9", "wait 0.5");
 		Assert.Equal((GameStatus.INGAME, false), (GameController.gameStatus, PopupController.isOpen));
-		Commands("pause 3.2", "wait 0.5");
+		GameRun.Command("pause 3.2", "wait 0.5");
 		Assert.Equal((GameStatus.GAMEOVER, 0f, ScriptLocalization.connectionlost), (GameController.gameStatus, Time.timeScale, PopupController.instance.titleLabel.text));
 	}
 
 	[Fact]
 	public void FourSecondsWithoutConnectionEndTheRace() {
 		RaceAgainst(new[] { 0f, 0f, 100f, 10f });
-		Commands("connection off", "wait 3.9");
+		GameRun.Command("connection off", "wait 3.9");
 		Assert.True(GameController.instance.connectionLostLabel.activeSelf);
-		Commands("connection on", "connection off", "wait 3.9");
+		GameRun.Command("connection on", "connection off", "wait 3.9");
 		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
-		Commands("wait 0.2");
+		GameRun.Command("wait 0.2");
 		Assert.Equal((GameStatus.GAMEOVER, false, ScriptLocalization.connectionlost), (GameController.gameStatus, GameController.instance.connectionLostLabel.activeSelf, PopupController.instance.titleLabel.text));
 	}
 

@@ -375,18 +375,10 @@ public class RacingTests {
 	public void PauseResumeRestartAndGoHome() {
 		// The first race's controls tutorial shows the pause button: a restart there starts the countdown.
 		GameRun.Start();
-		GameRun.Command("wait 2");
-		GameRun.Command("ModeSelectController.buttonModeClicked twoway");
-		GameRun.Command("wait 1");
-		GameRun.Command("InputController.pauseClicked");
-		GameRun.Command("wait 0.3");
-		GameRun.Command("InputController.restartClicked");
-		GameRun.Command("wait 0.2");
-		GameRun.Command("click Yes");
-		GameRun.Command("wait 0.5");
+		GameRun.Command("wait 2", "ModeSelectController.buttonModeClicked twoway", "wait 1", "InputController.pauseClicked", "wait 0.3",
+			"InputController.restartClicked", "wait 0.2", "click Yes", "wait 0.5");
 		Assert.Equal((GameStatus.STARTING, 1f), (GameController.gameStatus, Time.timeScale));
-		GameRun.Command("TutorialController.closeActiveTutorial");
-		GameRun.Command("wait 4");
+		GameRun.Command("TutorialController.closeActiveTutorial", "wait 4");
 		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
 		Assert.NotEmpty(GameController.instance.trafficController.activeAI);
 
