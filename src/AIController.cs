@@ -225,7 +225,7 @@ public class AIController : MonoBehaviour {
 	}
 
 	private IEnumerator changeLaneMovement() {
-		while (Time.time <= laneChangeMovementBeginTime + laneChangeDuration) {
+		while (!isCrashed && Time.time <= laneChangeMovementBeginTime + laneChangeDuration) {
 			float elapsedTime = Time.time - laneChangeMovementBeginTime;
 			// Read every frame from currentLaneIndex, which changeLane sets before the coroutine
 			// starts.
@@ -264,7 +264,8 @@ public class AIController : MonoBehaviour {
 			yield return null;
 		}
 
-		// Blinkers are turned off once the 3-second move ends, whichever side was used.
+		// Blinkers are turned off once the 3-second move ends or the car crashes, whichever side
+		// was used.
 		blinkerLeft.enabled = false;
 		blinkerRight.enabled = false;
 	}
@@ -383,8 +384,13 @@ public class AIController : MonoBehaviour {
 				handleLaneChange();
 			}
 		
-			// Leaving the window 15 behind to 225 ahead of the player returns the car to the pool.
+			// Leaving the window 15 behind to 225 ahead of the player returns the car to the pool,
+			// and closes any player contact still recorded.
 			if (aiTransform.position.z < playerTransform.position.z - 15f || aiTransform.position.z > playerTransform.position.z + 225f) {
+				if (lastCollision != CollisionType.NONE) {
+					lastCollision = CollisionType.NONE;
+					carController.AIColliderExit();
+				}
 				trafficController.makeReusable(this);
 
 				return;
@@ -426,6 +432,7 @@ public class AIController : MonoBehaviour {
 					}
 
 					if (lastCollision != CollisionType.NONE) {
+						lastCollision = CollisionType.NONE;
 						carController.AIColliderExit();
 					}
 				}

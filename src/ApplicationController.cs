@@ -114,6 +114,7 @@ public class ApplicationController : MonoBehaviour
     {
         SyncedData.skusChanged -= queryInventory;
 
+        GarnodorManager.queryInventorySucceededEvent -= queryInventorySucceeded;
         GarnodorManager.authenticationSucceededEvent -= authenticationSucceeded;
         GarnodorManager.authenticationFailedEvent -= authenticationFailed;
         GarnodorManager.userSignedOutEvent -= userSignedOut;

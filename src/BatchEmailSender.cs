@@ -31,6 +31,8 @@ public class BatchEmailSender
 
         if (www.error != null)
         {
+            PopupController.display(I2.Loc.ScriptLocalization.error, I2.Loc.ScriptLocalization.checkconnection);
+            PopupController.addButton(I2.Loc.ScriptLocalization.ok, null, PopupButtonColor.YELLOW);
             yield break;
         }
 
@@ -65,6 +67,9 @@ public class BatchEmailSender
 
             if (www.error != null)
             {
+                LoadingController.hide();
+                PopupController.display(I2.Loc.ScriptLocalization.error, I2.Loc.ScriptLocalization.checkconnection);
+                PopupController.addButton(I2.Loc.ScriptLocalization.ok, null, PopupButtonColor.YELLOW);
                 yield break;
             }
 

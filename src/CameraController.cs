@@ -271,8 +271,8 @@ public class CameraController : MonoBehaviour
         // the ease no shake is added.
         if (animationStart != 0.0f)
         {
-            containerTransform.position = Vector3.Lerp(containerTransform.position, this.targetPosition, (Time.time - animationStart) / animationDuration);
-            containerTransform.eulerAngles = Vector3.Lerp(containerTransform.eulerAngles, targetRotation, (Time.time - animationStart) / animationDuration);
+            containerTransform.localPosition = Vector3.Lerp(containerTransform.localPosition, this.targetPosition, (Time.time - animationStart) / animationDuration);
+            containerTransform.localEulerAngles = Vector3.Lerp(containerTransform.localEulerAngles, targetRotation, (Time.time - animationStart) / animationDuration);
             cam.fieldOfView = Mathf.Lerp(cam.fieldOfView, currentCameraSettings.fov, (Time.time - animationStart) / animationDuration);
         }
         else

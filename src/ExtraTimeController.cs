@@ -35,8 +35,10 @@ public class ExtraTimeController : MonoBehaviour {
 	public void resetExtraTimes(){
 		nextExtraTimeStartingZ = 100f;
 		foreach (ExtraTime extraTime in extraTimes) {
-			// Moves every strip far behind the start so none overlaps the car after a reset.
+			// Moves every strip far behind the start so none overlaps the car after a reset; its
+			// footprint moves with it.
 			extraTime.transform.position = new Vector3(0,0,-2000f);
+			extraTime.changeSize(extraTime.length);
 		}
 	}	
 	

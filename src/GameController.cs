@@ -79,6 +79,7 @@ public class GameController : MonoBehaviour
     public static int maxScoreMultiplier = 1;
 
     private static float timePaused = 0f;
+    private static float gameTimePaused = 0f;
 
     private static int finalNearPassCount = 0;
     public static float finalWrongLaneDuration = 0;
@@ -216,16 +217,17 @@ public class GameController : MonoBehaviour
             if (isClosed)
             {
                 timePaused = Time.realtimeSinceStartup;
+                gameTimePaused = multiplayerGameTime;
             }
             else
             {
                 // Coming back after more than 3 real seconds ends the race. A shorter gap is
-                // removed from the race clock instead. For example, a 2 second gap moves the start
-                // time 2 seconds later, so multiplayerGameTime continues from where it stopped.
+                // kept off the race clock instead: the start time moves by what the game clock ran
+                // meanwhile, so multiplayerGameTime continues from where it stopped.
                 if (timePaused > 0 && Time.realtimeSinceStartup - timePaused > 3)
                     endMultiplayerGameWithDisconnect();
                 else {
-                    multiplayerGameStartTime -= Time.realtimeSinceStartup - timePaused;
+                    multiplayerGameStartTime = Time.time - gameTimePaused;
                 }       
             }
         }

@@ -243,9 +243,12 @@ public class GarageController : MonoBehaviour
 		
 		currentCar.turnStopsOn ();
 	    updateCarStats ();	   	    
-		// The swatch lists belong to the previous car. They are cleared here and rebuilt lazily
-		// when a tab is opened.
+		// The swatch lists belong to the previous car. They are cleared here, their tabs closed,
+		// and rebuilt lazily when a tab is opened.
 		cleanDecalsTiresColors ();
+		closeTab (colorsTab);
+		closeTab (decalsTab);
+		closeTab (tiresTab);
 		updateCarUpgrades();
 		
 		setCarDecal (currentCar, lastSelectedUsableDecal);

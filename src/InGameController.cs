@@ -52,7 +52,7 @@ public class InGameController : MonoBehaviour
     public Text[] nearPassTexts;
     public Vector2[] nearPassPositions;
     private static int currentNearPassIndex = 0;
-    public Color nearPassColor = new Color(117, 206, 130, 255);
+    public Color nearPassColor = new Color32(117, 206, 130, 255);
 
     private string[] speedTextCaches = new string[300];
 

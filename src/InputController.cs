@@ -60,9 +60,9 @@ public class InputController : MonoBehaviour {
     static bool isSteerRightPressed;
 
     public GameObject pauseButtonGO;
-    public UnityEngine.Color slowMotionFullColor = new Color(72, 157, 36);
-    public UnityEngine.Color slowMotionHalfColor = new Color(72, 157, 36);
-    public UnityEngine.Color slowMotionEmptyColor = new Color(72, 157, 36);
+    public UnityEngine.Color slowMotionFullColor = new Color32(72, 157, 36, 255);
+    public UnityEngine.Color slowMotionHalfColor = new Color32(72, 157, 36, 255);
+    public UnityEngine.Color slowMotionEmptyColor = new Color32(72, 157, 36, 255);
 
     public GameObject exitButtonGO;
     public GameObject exitButtonConfirmationGO;

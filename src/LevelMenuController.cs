@@ -156,7 +156,8 @@ public class LevelMenuController : MonoBehaviour {
 		if(level.isUnlocked)
 		{
 			// A non-null downloader means a download is already running, so repeated clicks don't
-			// start a second one.
+			// start a second one; the click that started it selects the level once it is done.
+			if(level.downloader != null && !level.downloader.isDone) yield break;
 			if(level.streamed && level.downloader == null && !Application.CanStreamedLevelBeLoaded(level.id))
 			{
 				level.downloader = WWW.LoadFromCacheOrDownload(levelDownloadUrl(level.id), 1);

@@ -58,8 +58,6 @@ public class MUtil_MeshMaster : MonoBehaviour {
         if(!isMeshGoodToModify()) {
             return;
         }
-        // getSelection can return null on an object with no mesh, and this call does not check for
-        // it.
         getSelection().applyToSelection( m2 );
         refreshStats();
     }
@@ -252,7 +250,7 @@ public class MUtil_MeshMaster : MonoBehaviour {
 
     }
     private bool isMeshGoodToModify() {
-        return true;
+        return getSelection() != null;
     }
     private void refreshStats() {
         var mesh = getMesh();

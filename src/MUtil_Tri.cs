@@ -12,8 +12,7 @@ public class MUtil_Tri {
 	public override bool Equals(object obj) {
 		if(obj is MUtil_Tri) {
 			var other = (MUtil_Tri)obj;
-			// Equality ignores subTriIdx, but the hash includes it, so equal tris with different
-			// subTriIdx can hash differently and be missed in hash sets.
+			// Equality ignores subTriIdx, and so does the hash.
 			if(submesh == other.submesh && idx == other.idx) {
 				return true;
 			}
@@ -22,8 +21,8 @@ public class MUtil_Tri {
 	}
     //hashing function that is repeatable for a particular value
 	public override int GetHashCode () {
-		// XOR of the three fields, so swapped values give the same hash, for example (1,2,3) and
-		// (2,1,3).
-		return  submesh.GetHashCode() ^ subTriIdx.GetHashCode() ^idx.GetHashCode();
+		// XOR of the two fields that equality compares, so swapped values give the same hash, for
+		// example (1,2) and (2,1).
+		return  submesh.GetHashCode() ^idx.GetHashCode();
 	}
 }

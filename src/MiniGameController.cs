@@ -291,7 +291,7 @@ public class MiniGameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns a purchased car that owns at least one purchased tire. A car with several purchased
+    /// Returns a purchased car that still has at least one tire to win. A car with several such
     /// tires is added once per tire, which weights the draw toward it. Falls back to cars[0] when
     /// no car qualifies.
     /// </summary>
@@ -307,7 +307,7 @@ public class MiniGameController : MonoBehaviour
                 {
                     var tireIsPurchased = DataController.instance.isGarageItemPurchased(car.model, tire);
 
-                    if (tireIsPurchased == true)
+                    if (tireIsPurchased == false)
                     {
                         cars.Add(car);
                     }

@@ -325,10 +325,18 @@ public class MiniGamePiece : MonoBehaviour
 
             if (data.type == MiniGamePieceType.CAR)
             {
-                // Only cars get a rendered texture; a tire reveal leaves tireTexture hidden.
                 carTexture.texture = MultiPlayerRenderCamera.instance.getCarTexture(MiniGameController.unlockedCarModel.model);
 
                 carTexture.gameObject.SetActive(true);
+            }
+            else
+            {
+                // A tire shows the car it was won for and the tire in its colour.
+                tireCarTexture.texture = MultiPlayerRenderCamera.instance.getCarTexture(MiniGameController.unlockedCarModel.model);
+                tireTexture.color = MiniGameController.unlockedTireModel.color;
+
+                tireCarTexture.gameObject.SetActive(true);
+                tireTexture.gameObject.SetActive(true);
             }
 
             Go.to(transform, 1f, new GoTweenConfig().localRotation(new Vector3(0, 180, 0), false).setEaseType(GoEaseType.CircOut));

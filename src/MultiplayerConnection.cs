@@ -127,6 +127,7 @@ public class MultiplayerConnection : MonoBehaviour {
 
 		WWW www = new WWW("http://game-server.example/cmd/findgame2", form);
 		yield return www;
+		IsRematchRequested = false;
 
 		if (www.error == null) {
 			try {

@@ -11,8 +11,7 @@ public class PlateCollider : MonoBehaviour
 
     void OnMouseDown()
     {
-        // Timing starts only in car selection with a listener; outside that state the stale start
-        // time can still let OnMouseUp fire.
+        // Timing starts only in car selection with a listener, and only there does a release count.
         if (MenuController.menuState == MenuState.CARSELECT && plateClicked != null)
         {
             clickStartedTime = Time.time;
@@ -23,7 +22,7 @@ public class PlateCollider : MonoBehaviour
     void OnMouseUp()
     {
         // Only a press released within 0.3 s counts as a click.
-        if (Time.time - clickStartedTime < 0.3f)
+        if (MenuController.menuState == MenuState.CARSELECT && plateClicked != null && Time.time - clickStartedTime < 0.3f)
         {
             plateClicked();
         }

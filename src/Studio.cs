@@ -69,6 +69,7 @@ public class Studio : MonoBehaviour {
 		Camera.main.targetTexture = null;
 		Destroy(tempRT);
 		byte[] bytes = screenShot.EncodeToPNG();
+		Destroy(screenShot);
 		File.WriteAllBytes(cars[current]+".png", bytes);
 	}
 	

@@ -58,7 +58,9 @@ public class TireStudio : MonoBehaviour {
 
 		RenderTexture.active = null;
 		Camera.main.targetTexture = null;
+		Destroy(tempRT);
 		byte[] bytes = screenShot.EncodeToPNG();
+		Destroy(screenShot);
 		File.WriteAllBytes("Assets/Resources/Tires/" +cars[current]+"/icon.png", bytes);
 	}
 	

@@ -100,6 +100,7 @@ public class TrafficController : MonoBehaviour {
 			if(isPositionSuitable(carLaneIndex,carController.transform.position.z+distance,usableAI[carIndex])){
 				
 				placeCar(usableAI[carIndex],carLaneIndex,Random.Range(minSpeed,maxSpeed),distance);
+				nextAISpawnTime = Time.time + AISpawnInterval;
 			}
 			
 		}
@@ -226,7 +227,7 @@ public class TrafficController : MonoBehaviour {
 			}
 		}
 		
-		if(smallDist>=0){
+		if(smallDist != -1){
 			return activeAI[carIndex];
 		}
 		

@@ -134,6 +134,14 @@ public class GarageTests {
 		AssertPopup(I2.Loc.ScriptLocalization.notenoughcoinsforitem);
 		Assert.Equal(100, Coins);
 		Assert.Equal(2, DataController.instance.getLastSelectedColorForCar(car.model));
+
+		// The arrows to another owned car with the tab open: the tab lists that car's swatches once open.
+		DataController.instance.setCarPurchased(ApplicationController.instance.cars[1].model, true);
+		GameRun.Command("GarageController.buttonNextCarClicked");
+		Player.Run(0.1f);
+		if (!Garage.colorsTab.container.activeSelf) Garage.tabClicked(Garage.colorsTab.button);
+		Player.Run(0.1f);
+		Assert.Equal(Car.availableColors.Length, Garage.colorsTab.container.transform.childCount);
 	}
 
 	[Fact]
@@ -345,6 +353,12 @@ public class GarageTests {
 		Assert.Equal(MenuState.LEVELSELECT, MenuController.menuState);
 		PopupController.hide();
 		city.id = "city";
+		// A tap while its download is still running waits for it.
+		city.downloader = new WWW(menu.levelDownloadUrl("city")) { isDone = false, progress = 0.5f };
+		GameRun.Command("LevelMenuController.buttonLevelClicked city");
+		Player.Run(0.1f);
+		Assert.Equal((MenuState.LEVELSELECT, ""), (MenuController.menuState, DataController.instance.lastSelectedLevel));
+		city.downloader = null;
 		GameRun.Command("LevelMenuController.buttonLevelClicked city");
 		Player.Run(0.1f);
 		Assert.True(city.isDownloaded);

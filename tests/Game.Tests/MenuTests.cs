@@ -360,13 +360,21 @@ public class MenuTests {
 		Assert.Equal("Please check your internet connection and try again.", PopupController.instance.messageLabel.text);
 		Assert.Equal(coins + 5000, data.coins);
 
-		ApplicationController.instance.StartCoroutine((System.Collections.IEnumerator)typeof(BatchEmailSender)
-			.GetMethod("checkEmailBatch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-			.Invoke(null, new object[] { "", ApplicationController.instance }));
+		System.Reflection.MethodInfo check = typeof(BatchEmailSender).GetMethod("checkEmailBatch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+		ApplicationController.instance.StartCoroutine((System.Collections.IEnumerator)check.Invoke(null, new object[] { "", ApplicationController.instance }));
 		Player.Run(5f);
 		Assert.True(LoadingController.instance.container.activeSelf);
 		Player.Run(2f);
 		Assert.Equal("Please make sure you send the e-mail to earn your coins.", PopupController.instance.messageLabel.text);
+
+		// The network gone between two checks: the loading overlay closes and the error shows.
+		PopupController.hide();
+		ApplicationController.instance.StartCoroutine((System.Collections.IEnumerator)check.Invoke(null, new object[] { "", ApplicationController.instance }));
+		GameRun.Command("wait 1", "connection off", "wait 3");
+		Assert.False(LoadingController.instance.container.activeSelf);
+		Assert.Equal("Please check your internet connection and try again.", PopupController.instance.messageLabel.text);
+		GameRun.Command("connection on");
+		PopupController.hide();
 
 		int user = data.user_id;
 		data.user_id = 0;

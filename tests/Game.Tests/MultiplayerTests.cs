@@ -193,7 +193,10 @@ public class MultiplayerTests {
 	public void AwayMoreThanThreeSecondsEndsTheRace() {
 		RaceAgainst(new[] { 0f, 0f, 100f, 10f });
 		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
-		GameRun.Command("pause 2.9", "wait 0.5");
+		float raceTime = GameController.multiplayerGameTime;
+		GameRun.Command("pause 2.9");
+		Assert.Equal(raceTime, GameController.multiplayerGameTime, 3);
+		GameRun.Command("wait 0.5");
 		Assert.Equal((GameStatus.INGAME, false), (GameController.gameStatus, PopupController.isOpen));
 		GameRun.Command("pause 3.2", "wait 0.5");
 		Assert.Equal((GameStatus.GAMEOVER, 0f, ScriptLocalization.connectionlost), (GameController.gameStatus, Time.timeScale, PopupController.instance.titleLabel.text));

@@ -260,6 +260,25 @@ public class RacingTests {
 	}
 
 	[Fact]
+	public void ACarCrashedIntoIsHitAnewOnceItIsBackInTraffic() {
+		CarController car = Race(GameType.ENDLESS);
+		car.currentSpeed = 50f;
+		AIController ai = Place(0f, 3f, 8f);
+		Player.Run(0.2f);
+		Assert.Equal(CarStatus.CRASHED, car.carStatus);
+		GameRun.Command("ExtraLifeUIController.buttonContinueClicked");
+		Player.Run(1.5f);
+		TrafficController traffic = GameController.instance.trafficController;
+		Assert.Contains(ai, traffic.usableAI);
+		traffic.usableAI.Remove(ai);
+		traffic.usableAI.Insert(0, ai);
+		car.currentSpeed = 100f;
+		Place(0f, 3f, 40f);
+		Player.Run(0.2f);
+		Assert.Equal(CarStatus.CRASHED, car.carStatus);
+	}
+
+	[Fact]
 	public void AnExtraLifeRealignsAndWithoutTicketsTheTicketStoreOpens() {
 		CarController car = Race(GameType.ENDLESS);
 		car.hasExtraLife = true;
@@ -310,6 +329,18 @@ public class RacingTests {
 		Player.Run(1f);
 		Assert.False(GameController.isInExtraTime);
 		Assert.Equal(left - 1f, GameController.timeAttackLeftTime, 2);
+
+		// A strip under the car at a restart is moved away with its footprint.
+		strip.transform.position = new Vector3(0f, 0f, -5f);
+		strip.changeSize(100f);
+		Player.Step();
+		Assert.True(GameController.isInExtraTime);
+		GameRun.Command("InputController.pauseClicked", "InputController.restartClicked", "wait 0.2", "click Yes", "wait 0.1");
+		Assert.False(GameController.isInExtraTime);
+		car.currentSpeed = 12.5f;
+		Player.Run(4f);
+		Assert.Equal(GameStatus.INGAME, GameController.gameStatus);
+		Assert.False(GameController.isInExtraTime);
 	}
 
 	[Fact]
@@ -508,5 +539,10 @@ public class RacingTests {
 		RiderController rider = car.GetComponentInChildren<RiderController>(true);
 		Assert.Equal(car.bodyTransform.Find("pelvisPos"), rider.pelvisPivot);
 		Assert.Equal(new[] { false, true }, rider.renderers.Select(r => r.activeSelf));
+
+		// A camera change eases to the new view around the car.
+		GameRun.Command("InputController.toggleCamera");
+		Player.Run(0.1f);
+		Assert.InRange(CameraController.instance.transform.position.z - car.transform.position.z, -1f, 1f);
 	}
 }

@@ -149,6 +149,8 @@ public class WheelTests {
 		Assert.Equal(car.model, DataController.instance.lastSelectedCarModel);
 
 		Player.Run(4f);
+		MiniGamePiece piece = MiniGameController.activePiece;
+		Assert.Equal(type == MiniGamePieceType.TIRE, piece.tireTexture.gameObject.activeSelf && piece.tireCarTexture.texture != null);
 		GameRun.Command("click button");
 		Assert.False(MiniGameController.isOpen);
 		Assert.Equal(ApplicationController.instance.cars.IndexOf(car), (int)Program.Resolve("GarageController.currentCarIndex"));
@@ -167,6 +169,9 @@ public class WheelTests {
 		Assert.NotEqual(0, MiniGameController.getRandomLockedTireForCar(car).index);
 		foreach (CarTire tire in car.availableTires) DataController.instance.setGarageItemPurchased(car.model, tire);
 		Assert.Same(car.availableTires.Last(), MiniGameController.getRandomLockedTireForCar(car));
+		// A tire is won for an owned car that still lacks one.
+		DataController.instance.setCarPurchased(cars[1].model, true);
+		Assert.All(Enumerable.Range(0, 10), i => Assert.Equal(cars[1].model, MiniGameController.getRandomUnlockedCar().model));
 		foreach (CarData c in cars) DataController.instance.setCarPurchased(c.model, true);
 		Assert.Same(cars.Last(), MiniGameController.getNextLockedCar());
 	}
