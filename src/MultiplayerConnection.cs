@@ -134,7 +134,6 @@ public class MultiplayerConnection : MonoBehaviour {
 				GameData gameData = JsonConvert.DeserializeObject<GameData>(www.text);
 				
 				if (gameData != null) {
-					IsRematchRequested = false;
 					Texture2D opponentPictureCache = GameData.Opponent.PictureTexture;
 					GameData = gameData;
 
