@@ -469,7 +469,7 @@ public class RacingTests {
 		Assert.Equal(coins + total, DataController.instance.coins);
 		Assert.Equal(((int)score, km), (DataController.instance.highscoreForTwoWay, DataController.instance.highscoreForMaxDistance));
 		Player.Run(1.5f);
-		Assert.Equal("+" + GameController.getFinalDistanceCoins(), GameOverController.instance.distanceCoinsLabel.text);
+		Assert.Equal(("+" + GameController.getFinalDistanceCoins(), "+" + total), (GameOverController.instance.distanceCoinsLabel.text, GameOverController.instance.totalCoinsLabel.text));
 		Assert.True(GameOverController.instance.newHighScore.enabled);
 
 		// The one-way (four-lane) run's best shows on the oneway button of the mode select.
