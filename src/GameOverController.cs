@@ -267,7 +267,8 @@ public class GameOverController : MonoBehaviour{
 	}
 	
 	private void Update(){
-		// The first frame past the 1.3 second window still runs, so every label ends on its full value.
+		// The first frame past the 1.3 second window still runs, so every label ends on its full
+		// value.
 		if(Time.time > coinAnimationStartTime && Time.time - Time.deltaTime < coinAnimationEndTime){
 			// Each row counts up over 0.5 seconds, starting 0.2 seconds after the row above it;
 			// Lerp clamps, so rows not yet started show +0 and finished ones hold their value. The
