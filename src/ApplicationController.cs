@@ -479,11 +479,11 @@ public class ApplicationController : MonoBehaviour
         }
 
         //day
-        DataController.instance.pushID1 = Notification.scheduleNotification(86400, "Moto Racing", ScriptLocalization.pushmessage1, ScriptLocalization.pushmessage1, "push1", "small_notification", string.Empty);
+        DataController.instance.pushID1 = Notification.scheduleNotification(Constants.pushIDInterval1, "Moto Racing", ScriptLocalization.pushmessage1, ScriptLocalization.pushmessage1, "push1", "small_notification", string.Empty);
         //week
-        DataController.instance.pushID2 = Notification.scheduleNotification(604800, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push2", "small_notification", string.Empty);
+        DataController.instance.pushID2 = Notification.scheduleNotification(Constants.pushIDInterval2, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push2", "small_notification", string.Empty);
         //month
-        DataController.instance.pushID3 = Notification.scheduleNotification(2592000, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push3", "small_notification", string.Empty);
+        DataController.instance.pushID3 = Notification.scheduleNotification(Constants.pushIDInterval3, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push3", "small_notification", string.Empty);
 
 
         if (DateTime.Today.DayOfWeek != DayOfWeek.Thursday && DateTime.Today.DayOfWeek != DayOfWeek.Friday)
@@ -492,7 +492,7 @@ public class ApplicationController : MonoBehaviour
             DataController.instance.pushID4 = Notification.scheduleNotification(seconds, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push4", "small_notification", string.Empty);
         }
 
-        DataController.instance.pushID5 = Notification.scheduleNotification(172800, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push5", "small_notification", string.Empty);
+        DataController.instance.pushID5 = Notification.scheduleNotification(Constants.pushIDInterval5, "Moto Racing", ScriptLocalization.pushmessage, ScriptLocalization.pushmessage, "push5", "small_notification", string.Empty);
 
     }
 

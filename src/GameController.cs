@@ -826,7 +826,7 @@ public class GameController : MonoBehaviour
 				// Type 1 is a crash, 2 is a multiplier change, 3 is the opponent finishing, and 4
 				// is a nitro toggle. Each handled branch clears nextIngameData so the next event
 				// can be fetched.
-				if (nextIngameData.DataType == 1)
+				if (nextIngameData.DataType == IngameData.CRASH)
 				{
 					IngameDataCrash data = (IngameDataCrash)nextIngameData;
 
@@ -876,7 +876,7 @@ public class GameController : MonoBehaviour
 
 					nextIngameData = null;
 				}
-				else if (nextIngameData.DataType == 2)
+				else if (nextIngameData.DataType == IngameData.MULTIPLIER)
 				{
 					IngameDataMultiplierChanged data = (IngameDataMultiplierChanged)nextIngameData;
 
@@ -885,7 +885,7 @@ public class GameController : MonoBehaviour
 
 					nextIngameData = null;
 				}
-				else if (nextIngameData.DataType == 3)
+				else if (nextIngameData.DataType == IngameData.FINISH)
 				{
 					multiplayerOpponentFinishTime = multiplayerGameTime;
 
@@ -899,7 +899,7 @@ public class GameController : MonoBehaviour
 
 					nextIngameData = null;
 				}
-				else if (nextIngameData.DataType == 4)
+				else if (nextIngameData.DataType == IngameData.NITRO)
 				{
 					IngameDataNitroChanged data = (IngameDataNitroChanged)nextIngameData;
 

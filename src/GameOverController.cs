@@ -182,78 +182,78 @@ public class GameOverController : MonoBehaviour{
 			return;
 		}
 
-		if(GameController.carController.maxGasDuration > 20){
+		if(GameController.carController.maxGasDuration > Constants.achievementNoBrakeBronzeDuration){
 			Achievements.prepareAchievementForUnlock("YOUR_NITRO_JOB_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.carController.maxGasDuration > 50){
+		if(GameController.carController.maxGasDuration > Constants.achievementNoBrakeSilverDuration){
 			Achievements.prepareAchievementForUnlock("YOUR_NO_JOB_TOO_BIG_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.carController.maxGasDuration > 90){
+		if(GameController.carController.maxGasDuration > Constants.achievementNoBrakeGoldDuration){
 			Achievements.prepareAchievementForUnlock("YOUR_WE_NEED_MORE_NITRO_ACHIEVEMENT_ID");
 		}
 		
 		// Distance is multiplied by 1000 here, so 5000 means a final distance of 5.0.
-		if(GameController.getFinalDistance() * 1000 >= 5000){
+		if(GameController.getFinalDistance() * 1000 >= Constants.achievementAroundTheWorldBronzeMetres){
 			Achievements.prepareAchievementForUnlock("YOUR_BACK_TO_WHO_5K_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalDistance() * 1000 >= 15000){
+		if(GameController.getFinalDistance() * 1000 >= Constants.achievementAroundTheWorldSilverMetres){
 			Achievements.prepareAchievementForUnlock("YOUR_ROAD_WARRIOR_15K_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalDistance() * 1000 >= 20000){
+		if(GameController.getFinalDistance() * 1000 >= Constants.achievementAroundTheWorldGoldMetres){
 			Achievements.prepareAchievementForUnlock("YOUR_DISTANCE_MAKER_20K_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalScore() >= 10000){
+		if(GameController.getFinalScore() >= Constants.achievementTheChampionBronzeScore){
 			Achievements.prepareAchievementForUnlock("YOUR_SCORE_PRETTY_HIGH_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalScore() >= 50000){
+		if(GameController.getFinalScore() >= Constants.achievementTheChampionSilverScore){
 			Achievements.prepareAchievementForUnlock("YOUR_SCORES_HIGHER_THAN_NATIONAL_DEBT_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalScore() >= 100000){
+		if(GameController.getFinalScore() >= Constants.achievementTheChampionGoldScore){
 			Achievements.prepareAchievementForUnlock("YOUR_TOTAL_SCORE_100000_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.maxScoreMultiplier >= 10){
+		if(GameController.maxScoreMultiplier >= Constants.achievementOnFireBronzeCount){
 			Achievements.prepareAchievementForUnlock("YOUR_WE_NEED_MORE_CHAINS_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.maxScoreMultiplier >= 30){
+		if(GameController.maxScoreMultiplier >= Constants.achievementOnFireSilverCount){
 			Achievements.prepareAchievementForUnlock("YOUR_CHAIN_MASTER_30X_COMBO_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.maxScoreMultiplier >= 50){
+		if(GameController.maxScoreMultiplier >= Constants.achievementOnFireGoldCount){
 			Achievements.prepareAchievementForUnlock("YOUR_CHAINS_50X_ACHIEVEMENT_ID");
 		}
 		
 		if(ApplicationController.gameType == GameType.TIME_ATTACK){
-			if(GameController.timeAttackTotalDuration >= 80){
+			if(GameController.timeAttackTotalDuration >= Constants.achievementCoffeeBreakBronzeDuration){
 				Achievements.prepareAchievementForUnlock("YOUR_TICK_TOCK_MAN_ACHIEVEMENT_ID");
 			}
 			
-			if(GameController.timeAttackTotalDuration >= 120){
+			if(GameController.timeAttackTotalDuration >= Constants.achievementCoffeeBreakSilverDuration){
 				Achievements.prepareAchievementForUnlock("YOUR_120_SECOND_CHALLENGE_ACHIEVEMENT_ID");
 			}
 			
-			if(GameController.timeAttackTotalDuration >= 150){
+			if(GameController.timeAttackTotalDuration >= Constants.achievementCoffeeBreakGoldDuration){
 				Achievements.prepareAchievementForUnlock("YOUR_150_SECOND_CHALLENGE_ACHIEVEMENT_ID");
 			}
 		}
 			
-		if(GameController.getFinalNearPass() >= 30){
+		if(GameController.getFinalNearPass() >= Constants.achievementUndeathBronzeCount){
 			Achievements.prepareAchievementForUnlock("YOUR_NEAR_PASS_NERD_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalNearPass() >= 50){
+		if(GameController.getFinalNearPass() >= Constants.achievementUndeathSilverCount){
 			Achievements.prepareAchievementForUnlock("YOUR_HALFWAY_THERE_ACHIEVEMENT_ID");
 		}
 		
-		if(GameController.getFinalNearPass() >= 80){
+		if(GameController.getFinalNearPass() >= Constants.achievementUndeathGoldCount){
 			Achievements.prepareAchievementForUnlock("YOUR_THE_LAST_STRETCH_ACHIEVEMENT_ID");
 		}
 

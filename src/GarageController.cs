@@ -884,17 +884,17 @@ public class GarageController : MonoBehaviour
 	/// </summary>
 	private void updateCarStats ()
 	{						
-		barMaxSpeed.anchorMax = new Vector2 (currentCar.carData.maxSpeed / 400, 1);
-		barAcceleration.anchorMax = new Vector2 (currentCar.carData.acceleration / 100, 1);
-		barHandling.anchorMax = new Vector2 (currentCar.carData.handling / 250, 1);
-		barBraking.anchorMax = new Vector2 (currentCar.carData.braking / 250, 1);
-		barNitro.anchorMax = new Vector2 (currentCar.carData.nitro / 8, 1);
+		barMaxSpeed.anchorMax = new Vector2 (currentCar.carData.maxSpeed / Constants.topMaxSpeed, 1);
+		barAcceleration.anchorMax = new Vector2 (currentCar.carData.acceleration / Constants.topAcceleration, 1);
+		barHandling.anchorMax = new Vector2 (currentCar.carData.handling / Constants.topHandling, 1);
+		barBraking.anchorMax = new Vector2 (currentCar.carData.braking / Constants.topBraking, 1);
+		barNitro.anchorMax = new Vector2 (currentCar.carData.nitro / Constants.topNitro, 1);
 		
-		barMaxSpeedUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedMaxSpeed / 400, 1);
-		barAccelerationUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedAcceleration / 100, 1);
-		barHandlingUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedHandling / 250, 1);
-		barBrakingUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedBraking / 250, 1);
-		barNitroUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedNitro / 8, 1);
+		barMaxSpeedUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedMaxSpeed / Constants.topMaxSpeed, 1);
+		barAccelerationUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedAcceleration / Constants.topAcceleration, 1);
+		barHandlingUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedHandling / Constants.topHandling, 1);
+		barBrakingUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedBraking / Constants.topBraking, 1);
+		barNitroUpgrade.anchorMax = new Vector2 (currentCar.carData.upgradedNitro / Constants.topNitro, 1);
 	}
 	
 	void Update ()

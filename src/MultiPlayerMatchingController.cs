@@ -222,17 +222,17 @@ public class MultiPlayerMatchingController : MonoBehaviour
         // Fill values are each stat divided by its display maximum (speed 400, acceleration 100,
         // handling and braking 250, nitro 8); the FG bars show the base model and the UG bars the
         // upgraded values.
-        SelfStats.maxSpeedFG.fillAmount = baseData.maxSpeed / 400;
-        SelfStats.accelerationFG.fillAmount = baseData.acceleration / 100;
-        SelfStats.handlingFG.fillAmount = baseData.handling / 250;
-        SelfStats.brakingFG.fillAmount = baseData.braking / 250;
-        SelfStats.nitroFG.fillAmount = baseData.nitro / 8;
+        SelfStats.maxSpeedFG.fillAmount = baseData.maxSpeed / Constants.topMaxSpeed;
+        SelfStats.accelerationFG.fillAmount = baseData.acceleration / Constants.topAcceleration;
+        SelfStats.handlingFG.fillAmount = baseData.handling / Constants.topHandling;
+        SelfStats.brakingFG.fillAmount = baseData.braking / Constants.topBraking;
+        SelfStats.nitroFG.fillAmount = baseData.nitro / Constants.topNitro;
 
-        SelfStats.maxSpeedUG.fillAmount = MultiplayerConnection.CarData.MaxSpeed / 400;
-        SelfStats.accelerationUG.fillAmount = MultiplayerConnection.CarData.Acceleration / 100;
-        SelfStats.handlingUG.fillAmount = MultiplayerConnection.CarData.Handling / 250;
-        SelfStats.brakingUG.fillAmount = MultiplayerConnection.CarData.Braking / 250;
-        SelfStats.nitroUG.fillAmount = MultiplayerConnection.CarData.Nitro / 8;
+        SelfStats.maxSpeedUG.fillAmount = MultiplayerConnection.CarData.MaxSpeed / Constants.topMaxSpeed;
+        SelfStats.accelerationUG.fillAmount = MultiplayerConnection.CarData.Acceleration / Constants.topAcceleration;
+        SelfStats.handlingUG.fillAmount = MultiplayerConnection.CarData.Handling / Constants.topHandling;
+        SelfStats.brakingUG.fillAmount = MultiplayerConnection.CarData.Braking / Constants.topBraking;
+        SelfStats.nitroUG.fillAmount = MultiplayerConnection.CarData.Nitro / Constants.topNitro;
     }
 
     void UpdateOpponent()
@@ -251,17 +251,17 @@ public class MultiPlayerMatchingController : MonoBehaviour
 
         CarData baseData = ApplicationController.getCarWithModel(MultiplayerConnection.OpponentCarData.CarModel);
 
-        OpponenentStats.maxSpeedFG.fillAmount = baseData.maxSpeed / 400;
-        OpponenentStats.accelerationFG.fillAmount = baseData.acceleration / 100;
-        OpponenentStats.handlingFG.fillAmount = baseData.handling / 250;
-        OpponenentStats.brakingFG.fillAmount = baseData.braking / 250;
-        OpponenentStats.nitroFG.fillAmount = baseData.nitro / 8;
+        OpponenentStats.maxSpeedFG.fillAmount = baseData.maxSpeed / Constants.topMaxSpeed;
+        OpponenentStats.accelerationFG.fillAmount = baseData.acceleration / Constants.topAcceleration;
+        OpponenentStats.handlingFG.fillAmount = baseData.handling / Constants.topHandling;
+        OpponenentStats.brakingFG.fillAmount = baseData.braking / Constants.topBraking;
+        OpponenentStats.nitroFG.fillAmount = baseData.nitro / Constants.topNitro;
 
-        OpponenentStats.maxSpeedUG.fillAmount = MultiplayerConnection.OpponentCarData.MaxSpeed / 400;
-        OpponenentStats.accelerationUG.fillAmount = MultiplayerConnection.OpponentCarData.Acceleration / 100;
-        OpponenentStats.handlingUG.fillAmount = MultiplayerConnection.OpponentCarData.Handling / 250;
-        OpponenentStats.brakingUG.fillAmount = MultiplayerConnection.OpponentCarData.Braking / 250;
-        OpponenentStats.nitroUG.fillAmount = MultiplayerConnection.OpponentCarData.Nitro / 8;
+        OpponenentStats.maxSpeedUG.fillAmount = MultiplayerConnection.OpponentCarData.MaxSpeed / Constants.topMaxSpeed;
+        OpponenentStats.accelerationUG.fillAmount = MultiplayerConnection.OpponentCarData.Acceleration / Constants.topAcceleration;
+        OpponenentStats.handlingUG.fillAmount = MultiplayerConnection.OpponentCarData.Handling / Constants.topHandling;
+        OpponenentStats.brakingUG.fillAmount = MultiplayerConnection.OpponentCarData.Braking / Constants.topBraking;
+        OpponenentStats.nitroUG.fillAmount = MultiplayerConnection.OpponentCarData.Nitro / Constants.topNitro;
 
         // The opponent picture is loaded before the start animation, so the game scene loads only
         // after this finishes or fails.

@@ -154,10 +154,10 @@ public class MultiplayerUIController : MonoBehaviour
 
             // Each event serializes to exactly 11 bytes and is packed back to back, event i
             // starting at byte i*11.
-            byte[] ingameData = new byte[GameController.multiplayerDataEvents.ToArray().Length * 11];
+            byte[] ingameData = new byte[GameController.multiplayerDataEvents.ToArray().Length * IngameData.LENGTH];
             for (int i = 0; i < GameController.multiplayerDataEvents.Count; i++)
             {
-                Buffer.BlockCopy(GameController.multiplayerDataEvents[i].Serialize(), 0, ingameData, i * 11, 11);
+                Buffer.BlockCopy(GameController.multiplayerDataEvents[i].Serialize(), 0, ingameData, i * IngameData.LENGTH, IngameData.LENGTH);
             }
 
             MultiplayerConnection.Instance.SaveGame(carPositions, ingameData, didWin, true);
@@ -277,30 +277,30 @@ public class MultiplayerUIController : MonoBehaviour
         CarData selfCarView = ApplicationController.getCarWithModel(MultiplayerConnection.CarData.CarModel);
         // FG bars show the stock car's stats, UG bars the tuned ones, each scaled by a fixed
         // maximum: speed 400, acceleration 100, handling and braking 250, nitro 8.
-        endingSelfStats.maxSpeedFG.fillAmount = selfCarView.maxSpeed / 400f;
-        endingSelfStats.accelerationFG.fillAmount = selfCarView.acceleration / 100f;
-        endingSelfStats.handlingFG.fillAmount = selfCarView.handling / 250f;
-        endingSelfStats.brakingFG.fillAmount = selfCarView.braking / 250f;
-        endingSelfStats.nitroFG.fillAmount = selfCarView.nitro / 8f;
+        endingSelfStats.maxSpeedFG.fillAmount = selfCarView.maxSpeed / Constants.topMaxSpeed;
+        endingSelfStats.accelerationFG.fillAmount = selfCarView.acceleration / Constants.topAcceleration;
+        endingSelfStats.handlingFG.fillAmount = selfCarView.handling / Constants.topHandling;
+        endingSelfStats.brakingFG.fillAmount = selfCarView.braking / Constants.topBraking;
+        endingSelfStats.nitroFG.fillAmount = selfCarView.nitro / Constants.topNitro;
 
-        endingSelfStats.maxSpeedUG.fillAmount = MultiplayerConnection.CarData.MaxSpeed / 400f;
-        endingSelfStats.accelerationUG.fillAmount = MultiplayerConnection.CarData.Acceleration / 100f;
-        endingSelfStats.handlingUG.fillAmount = MultiplayerConnection.CarData.Handling / 250f;
-        endingSelfStats.brakingUG.fillAmount = MultiplayerConnection.CarData.Braking / 250f;
-        endingSelfStats.nitroUG.fillAmount = MultiplayerConnection.CarData.Nitro / 8f;
+        endingSelfStats.maxSpeedUG.fillAmount = MultiplayerConnection.CarData.MaxSpeed / Constants.topMaxSpeed;
+        endingSelfStats.accelerationUG.fillAmount = MultiplayerConnection.CarData.Acceleration / Constants.topAcceleration;
+        endingSelfStats.handlingUG.fillAmount = MultiplayerConnection.CarData.Handling / Constants.topHandling;
+        endingSelfStats.brakingUG.fillAmount = MultiplayerConnection.CarData.Braking / Constants.topBraking;
+        endingSelfStats.nitroUG.fillAmount = MultiplayerConnection.CarData.Nitro / Constants.topNitro;
 
         CarData opponentCarView = ApplicationController.getCarWithModel(MultiplayerConnection.OpponentCarData.CarModel);
-        endingOpponentStats.maxSpeedFG.fillAmount = opponentCarView.maxSpeed / 400f;
-        endingOpponentStats.accelerationFG.fillAmount = opponentCarView.acceleration / 100f;
-        endingOpponentStats.handlingFG.fillAmount = opponentCarView.handling / 250f;
-        endingOpponentStats.brakingFG.fillAmount = opponentCarView.braking / 250f;
-        endingOpponentStats.nitroFG.fillAmount = opponentCarView.nitro / 8f;
+        endingOpponentStats.maxSpeedFG.fillAmount = opponentCarView.maxSpeed / Constants.topMaxSpeed;
+        endingOpponentStats.accelerationFG.fillAmount = opponentCarView.acceleration / Constants.topAcceleration;
+        endingOpponentStats.handlingFG.fillAmount = opponentCarView.handling / Constants.topHandling;
+        endingOpponentStats.brakingFG.fillAmount = opponentCarView.braking / Constants.topBraking;
+        endingOpponentStats.nitroFG.fillAmount = opponentCarView.nitro / Constants.topNitro;
 
-        endingOpponentStats.maxSpeedUG.fillAmount = MultiplayerConnection.OpponentCarData.MaxSpeed / 400f;
-        endingOpponentStats.accelerationUG.fillAmount = MultiplayerConnection.OpponentCarData.Acceleration / 100f;
-        endingOpponentStats.handlingUG.fillAmount = MultiplayerConnection.OpponentCarData.Handling / 250f;
-        endingOpponentStats.brakingUG.fillAmount = MultiplayerConnection.OpponentCarData.Braking / 250f;
-        endingOpponentStats.nitroUG.fillAmount = MultiplayerConnection.OpponentCarData.Nitro / 8f;
+        endingOpponentStats.maxSpeedUG.fillAmount = MultiplayerConnection.OpponentCarData.MaxSpeed / Constants.topMaxSpeed;
+        endingOpponentStats.accelerationUG.fillAmount = MultiplayerConnection.OpponentCarData.Acceleration / Constants.topAcceleration;
+        endingOpponentStats.handlingUG.fillAmount = MultiplayerConnection.OpponentCarData.Handling / Constants.topHandling;
+        endingOpponentStats.brakingUG.fillAmount = MultiplayerConnection.OpponentCarData.Braking / Constants.topBraking;
+        endingOpponentStats.nitroUG.fillAmount = MultiplayerConnection.OpponentCarData.Nitro / Constants.topNitro;
     }
 
     void SetPlayerNames()

@@ -48,7 +48,7 @@ public class PauseController : MonoBehaviour
         isOpen = true;
 
         // this run
-        if ((int)ApplicationController.laneType == 0)
+        if (ApplicationController.laneType == LaneType.FOURLANES)
         {
             wrongLaneRowGO.SetActive(false);
         }

@@ -201,7 +201,7 @@ public class SyncedData {
 		form.AddField("referrer",DataController.instance.referrer);
 		form.AddField("language",I2.Loc.LocalizationManager.CurrentLanguageCode);
 		
-		form.AddField("version",76);
+		form.AddField("version",Constants.versionCode);
 		
 		form.AddField("quality",DataController.instance.qualityLevel);
 		
