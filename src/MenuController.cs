@@ -338,7 +338,7 @@ public class MenuController : MonoBehaviour {
       PopupController.display(ScriptLocalization.newversiontitle, ScriptLocalization.newversiondescription);
       PopupController.addButton (ScriptLocalization.cancel, null, PopupButtonColor.GRAY);
       PopupController.addButton (ScriptLocalization.ok, delegate {
-        Application.OpenURL("market://details?id=mobi.garnodor.motoracing");
+        Application.OpenURL(Constants.marketURL);
       }, PopupButtonColor.YELLOW);
     }
   }
@@ -408,7 +408,7 @@ public class MenuController : MonoBehaviour {
       // again.
       DataController.instance.offerRateCompleted = true;
       executeNextStartupAction();
-      Application.OpenURL("market://details?id=mobi.garnodor.motoracing");
+      Application.OpenURL(Constants.marketURL);
     }, PopupButtonColor.YELLOW);
   }
 
@@ -784,7 +784,7 @@ public class MenuController : MonoBehaviour {
     if ( rateOffer != null ) {
       StoreController.instance.buttonOfferClicked(rateOffer);
     } else {
-      Application.OpenURL ("market://details?id=mobi.garnodor.motoracing");
+      Application.OpenURL (Constants.marketURL);
 
       DataController.instance.offerRateCompleted = true;
     }
@@ -809,7 +809,7 @@ public class MenuController : MonoBehaviour {
     } else {
       LoadingController.display();
       StartCoroutine(StoreController.instance.hideLoadingController());
-      Sharing.PlusOne("https://market.android.com/details?id=mobi.garnodor.motoracing");
+      Sharing.PlusOne(Constants.googlePlusURL);
       displayNextOfferIcon();
     }
   }

@@ -70,7 +70,7 @@ public class MultiplayerConnection : MonoBehaviour {
 	public IEnumerator SaveGameEnumerator(byte[] carPositions, byte[] ingameData, bool didWin, bool didFinish) {
 		WWWForm form = new WWWForm();
 		form.AddField("user_id", DataController.instance.user_id);
-		form.AddField("version", 76);
+		form.AddField("version", Constants.versionCode);
 		form.AddField("game_id", GameData.GameID);
 		form.AddField("room_id", GameData.RoomID);
 		form.AddField("seed", GameData.Seed);
@@ -87,7 +87,7 @@ public class MultiplayerConnection : MonoBehaviour {
 			form.AddField("ingame_data", Convert.ToBase64String(ingameData));
 		}
 
-		WWW www = new WWW("http://game-server.example/cmd/savegame2", form);
+		WWW www = new WWW(Constants.urlMultiplayerSaveGame, form);
 		yield return www;
 	}
 
@@ -125,7 +125,7 @@ public class MultiplayerConnection : MonoBehaviour {
 		form.AddField("opponent_car", JsonConvert.SerializeObject(OpponentCarData));
 		form.AddField("type", "rematch");
 
-		WWW www = new WWW("http://game-server.example/cmd/findgame2", form);
+		WWW www = new WWW(Constants.urlMultiplayerFindGame, form);
 		yield return www;
 		IsRematchRequested = false;
 
@@ -164,7 +164,7 @@ public class MultiplayerConnection : MonoBehaviour {
 		form.AddField("room_id", SelectedRoomType.RoomID);
 		form.AddField("car_data", JsonConvert.SerializeObject(CarData));
 
-		WWW www = new WWW("http://game-server.example/cmd/findgame2", form);
+		WWW www = new WWW(Constants.urlMultiplayerFindGame, form);
 		yield return www;
 
 		if (www.error == null) {

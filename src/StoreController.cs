@@ -455,7 +455,7 @@ public class StoreController : MonoBehaviour {
 			break;
 		case FreeOfferType.RATE:
 			offer.offerData.offerStarted = true;
-			Application.OpenURL ("market://details?id=mobi.garnodor.motoracing");
+			Application.OpenURL (Constants.marketURL);
 			break;
 		case FreeOfferType.PLUSONE:
 			offer.offerData.offerStarted = true;
@@ -463,7 +463,7 @@ public class StoreController : MonoBehaviour {
 			LoadingController.display ();
 			StartCoroutine (hideLoadingController ());
 
-			GarnodorTools.Sharing.PlusOne ("https://market.android.com/details?id=mobi.garnodor.motoracing");
+			GarnodorTools.Sharing.PlusOne (Constants.googlePlusURL);
 			break;
 		case FreeOfferType.MAIL:
 			offer.offerData.offerStarted = true;
