@@ -202,7 +202,7 @@ public class CameraController : MonoBehaviour
 
         if (ApplicationController.selectedLevel == "winter" && QualitySettings.currentLevel > QualityLevel.Fastest)
         {
-            GameObject snow = (GameObject)Object.Instantiate(snowPrefab);
+            GameObject snow = Object.Instantiate(snowPrefab);
             snow.transform.parent = transform;
             snow.transform.localPosition = Vector3.zero;
         }

@@ -43,7 +43,7 @@ public class FreeOffer : MonoBehaviour {
 	/// FreeOffer component.
 	/// </summary>
 	public static FreeOffer newOffer(FreeOfferData offerData, GameObject prefab){
-		GameObject offerGo = Instantiate(prefab) as GameObject;
+		GameObject offerGo = Instantiate(prefab);
 		FreeOffer offerInstance = offerGo.GetComponent<FreeOffer>();
 		offerInstance.offerData = offerData;
 		offerInstance.Prepare();

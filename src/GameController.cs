@@ -271,7 +271,7 @@ public class GameController : MonoBehaviour
 
     void Start()
     {
-        crashParticleGO = Instantiate(Resources.Load("Particles/crashParticle") as GameObject) as GameObject;
+        crashParticleGO = Instantiate(Resources.Load("Particles/crashParticle") as GameObject);
         crashParticle = crashParticleGO.GetComponent<ParticleSystem>();
 
         gameStatus = GameStatus.STARTING;
@@ -292,18 +292,18 @@ public class GameController : MonoBehaviour
             themeName = "Theme/" + ApplicationController.selectedLevel + "Low";
         }
 
-        GameObject level = Instantiate(Resources.Load(themeName) as GameObject) as GameObject;
+        GameObject level = Instantiate(Resources.Load(themeName) as GameObject);
         levelController = level.GetComponent<LevelController>();
 
         if (ApplicationController.gameType == GameType.MULTIPLAYER)
         {
             string trafficName = "General/MultiPlayerTrafficController";
-            GameObject traffic = Instantiate(Resources.Load(trafficName) as GameObject) as GameObject;
+            GameObject traffic = Instantiate(Resources.Load(trafficName) as GameObject);
             multiplayerTrafficController = traffic.GetComponent<MultiPlayerTrafficController>();
         }
         else {
             string trafficName = "General/TrafficControllerLow";
-            GameObject traffic = Instantiate(Resources.Load(trafficName) as GameObject) as GameObject;
+            GameObject traffic = Instantiate(Resources.Load(trafficName) as GameObject);
             trafficController = traffic.GetComponent<TrafficController>();
         }
 
@@ -313,7 +313,7 @@ public class GameController : MonoBehaviour
         {
             if (MultiplayerConnection.SelectedRoomType.TargetDistance > 0)
             {
-                GameObject finishLine = Instantiate(finishLinePrefab) as GameObject;
+                GameObject finishLine = Instantiate(finishLinePrefab);
                 finishLine.transform.position = new Vector3(0, 0.02f, MultiplayerConnection.SelectedRoomType.TargetDistance * 1000f);
             }
 

@@ -14,7 +14,7 @@ public class GameFlareController : MonoBehaviour{
 	/// </summary>
 	public void prepare(){
 		for(int i = 0; i < flares.Length; i++){
-			GameObject flareInstance = Instantiate(flarePrefab) as GameObject;
+			GameObject flareInstance = Instantiate(flarePrefab);
 			flares[i].flare = flareInstance.transform;
 			flares[i].renderer = flareInstance.GetComponent<MeshRenderer>();
 			

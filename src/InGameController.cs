@@ -201,8 +201,7 @@ public class InGameController : MonoBehaviour
         // string directly. If the runtime has no field by that name, GetField returns null and the
         // next line throws a NullReferenceException.
         var info = sb.GetType().GetField("_str", BindingFlags.NonPublic | BindingFlags.Instance);
-        String str = (String)info.GetValue(sb);
-        return str;
+        return (String)info.GetValue(sb);
     }
 
     public void setScoreUI()

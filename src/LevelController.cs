@@ -72,7 +72,7 @@ public class LevelController : MonoBehaviour
         }
         foreach (LevelTile levelTile in usableTiles) {
             for (int i = 0; i < Mathf.Max(levelTile.maxRepeat, 2); i++) {
-                GameObject clone = Instantiate(levelTile.gameObject) as GameObject;
+                GameObject clone = Instantiate(levelTile.gameObject);
                 clone.name = levelTile.name;
                 clone.transform.SetParent(this.transform, true);
 
@@ -149,7 +149,7 @@ public class LevelController : MonoBehaviour
         // than failing.
         foreach (LevelTile tile in activeTiles) {
             if (tile.tileType == tileType) {
-                GameObject clone = Instantiate(tile.gameObject) as GameObject;
+                GameObject clone = Instantiate(tile.gameObject);
                 clone.name = tile.name;
                 clone.transform.SetParent(this.transform, true);
 
@@ -179,7 +179,7 @@ public class LevelController : MonoBehaviour
         foreach (LevelTile tile in activeTiles) {
             foreach (int tileType in tileTypes) {
                 if (tile.tileType == tileType) {
-                    GameObject clone = Instantiate(tile.gameObject) as GameObject;
+                    GameObject clone = Instantiate(tile.gameObject);
                     clone.name = tile.name;
                     clone.transform.SetParent(this.transform, true);
 

@@ -31,7 +31,7 @@ public class MenuSoundController : MonoBehaviour {
 		{
 			if(_instance == null)
 			{
-				GameObject go = Instantiate(ApplicationController.instance.menuSoundControllerPrefab) as GameObject;
+				GameObject go = Instantiate(ApplicationController.instance.menuSoundControllerPrefab);
 				DontDestroyOnLoad(go);
 				_instance = go.GetComponent<MenuSoundController>();
 			}

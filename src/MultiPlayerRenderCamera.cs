@@ -56,7 +56,7 @@ public class MultiPlayerRenderCamera : MonoBehaviour
 
         // The car is spawned under carPosTransform only for the duration of the two renders and
         // destroyed before returning.
-        carGO = Instantiate(carPrefab) as GameObject;
+        carGO = Instantiate(carPrefab);
         carController = carGO.GetComponent<CarController>();
         // Garage flare, shadow and lights are switched off so only the car body shows in the
         // captured images.
@@ -127,7 +127,7 @@ public class MultiPlayerRenderCamera : MonoBehaviour
     {
         Texture2D toRet = new Texture2D(600, 340, TextureFormat.ARGB32, false);
 
-        carGO = Instantiate(Resources.Load("Cars/" + carModel) as GameObject) as GameObject;
+        carGO = Instantiate(Resources.Load("Cars/" + carModel) as GameObject);
         carController = carGO.GetComponent<CarController>();
         Destroy(carGO.GetComponent<GarageFlareController>());
         carController.shadowGameTransform.gameObject.SetActive(false);

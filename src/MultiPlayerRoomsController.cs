@@ -68,7 +68,7 @@ public class MultiPlayerRoomsController : MonoBehaviour {
 			StatusText.gameObject.SetActive(false); 
 		
 			foreach(MultiPlayerGameType gameType in ApplicationController.instance.syncedData.gameTypes) {
-				GameObject roomGO = Instantiate(RoomPrefab) as GameObject;
+				GameObject roomGO = Instantiate(RoomPrefab);
 				Room room = roomGO.GetComponent<Room>();
 				Button selectButton = roomGO.GetComponent<Button>();
 				

@@ -244,11 +244,11 @@ public class MultiplayerUIController : MonoBehaviour
 
         endingSafeCoin.text = MultiplayerConnection.SelectedRoomType.Bet.ToString("N0");
         endingUserName.text = DataController.instance.username;
-        endingCoinCount.text = DataController.instance.coins.ToString("N0"); ;
+        endingCoinCount.text = DataController.instance.coins.ToString("N0");
         endingSelfName.text = DataController.instance.username;
         endingOpponentName.text = MultiplayerConnection.GameData.Opponent.Name;
         endingSelfWins.text = DataController.instance.wins.ToString();
-        endingOpponentWins.text = MultiplayerConnection.GameData.Opponent.Wins.ToString("N0"); ;
+        endingOpponentWins.text = MultiplayerConnection.GameData.Opponent.Wins.ToString("N0");
         
 
         // new high score

@@ -21,7 +21,7 @@ public class Studio : MonoBehaviour {
 		
 		if(carGO!=null) Destroy(carGO);
 		
-		carGO = Instantiate(Resources.Load<GameObject>("Cars/"+cars[current])) as GameObject;
+		carGO = Instantiate(Resources.Load<GameObject>("Cars/"+cars[current]));
 		
 		CarController controller = carGO.GetComponent<CarController>();
 		

@@ -22,7 +22,7 @@ public class TireStudio : MonoBehaviour {
 		
 		if(carGO!=null) Destroy(carGO);
 		
-		carGO = Instantiate(Resources.Load<GameObject>("Tires/"+cars[current]+"/model")) as GameObject;
+		carGO = Instantiate(Resources.Load<GameObject>("Tires/"+cars[current]+"/model"));
 		
 		carGO.transform.parent = GameObject.Find("carPos").transform;
 		carGO.transform.localPosition = Vector3.zero;

@@ -80,7 +80,7 @@ public static class Utilities {
 	/// A copy of prefab under parent, with its local position, rotation and scale reset.
 	/// </summary>
 	public static GameObject AddChild (GameObject parent, GameObject prefab) {
-		GameObject child = GameObject.Instantiate(prefab) as GameObject;
+		GameObject child = GameObject.Instantiate(prefab);
 		Transform t = child.transform;
 		t.parent = parent.transform;
 		t.localPosition = Vector3.zero;
