@@ -911,17 +911,17 @@ public class CarController : MonoBehaviour
 
 		// Yaw and roll come from sideways movement per second, with yaw divided by 1.5 and roll by
 		// 2. Pitch is taken directly from the recorded x angle.
-		Quaternion oldRotation = Quaternion.Euler(nextCarPositionData.RotationX, (carTransform.position.x - oldPosition.x) / Time.deltaTime / 1.5f, (carTransform.position.x - oldPosition.x) / Time.deltaTime / 2f);
+		Quaternion newRotation = Quaternion.Euler(nextCarPositionData.RotationX, (carTransform.position.x - oldPosition.x) / Time.deltaTime / 1.5f, (carTransform.position.x - oldPosition.x) / Time.deltaTime / 2f);
 		// A zero deltaTime or equal sample times produce NaN here. In that case the frame leaves
 		// the rotation, lights, opacity and score untouched.
-		if (float.IsNaN(oldRotation.x))
+		if (float.IsNaN(newRotation.x))
 		{
 			return;
 		}
 
 		carTransform.rotation = Quaternion.Slerp(
 			transform.rotation,
-			oldRotation,
+			newRotation,
 			Time.deltaTime * 10f
 		);
 

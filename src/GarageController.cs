@@ -817,8 +817,8 @@ public class GarageController : MonoBehaviour
 			return;
 		}
 		for (int i = 0; i < currentCar.carData.availableTires.Length; i++) {
-			CarTire color = currentCar.carData.availableTires [i];
-			color.index = i;
+			CarTire tire = currentCar.carData.availableTires [i];
+			tire.index = i;
 		}
 		
 		for (int i = 0; i < currentCar.carData.availableTires.Length; i++) {

@@ -39,11 +39,11 @@ public class TrafficController : MonoBehaviour {
 		
 		for (int i = 0; i < transform.childCount; i++) {
 			
-			AIController neCar = transform.GetChild(i).GetComponent<AIController>();
-			usableAI.Add(neCar);
-			neCar.trafficController = this;
+			AIController newCar = transform.GetChild(i).GetComponent<AIController>();
+			usableAI.Add(newCar);
+			newCar.trafficController = this;
 			
-			neCar.Setup();
+			newCar.Setup();
 		}
 		
 		resetTraffic();
