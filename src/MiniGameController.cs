@@ -475,7 +475,7 @@ public class MiniGameController : MonoBehaviour
                 isSwipeStarted = true;
                 swipeStartTransformPosX = pieces.position.x;
                 // The z of 1.247 is the depth used to project the mouse into world space. The drag
-                // code at line 436 must use the same value or the drag difference would skew.
+                // code below must use the same value or the drag difference would skew.
                 swipeStartWorldPosX = MenuController.instance.menuCamera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 1.247f)).x;
             }
             else if (isSwipeStarted && Input.GetMouseButton(0))
